@@ -1,7 +1,6 @@
 using System;
 using System.Runtime;
 using System.Net;
-using Torrimex.Navsuite.UDPChannelDataListener;
 using Torrimex.Navsuite.Common.UnitConversion;
 using Torrimex.Navsuite.Services;
 using Torrimex.Navsuite.SharedLocalModules.Sounder;

@@ -5,7 +5,6 @@ using Torrimex.Navsuite.Applications.Sounder;
 using Torrimex.Navsuite.SounderCommon;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Navsuite.Applications.Common;
-using Torrimex.Navsuite.UDPChannelDataListener;
 using Torrimex.Navsuite.SounderSubscription;
 using Torrimex.Navsuite.SharedLocalModules.Sounder;
 using System.Diagnostics;

@@ -6,6 +6,7 @@ using System.Reflection;
 using Torrimex.Navsuite.SingletonManagement;
 using Torrimex.Navsuite.Data.LocalData;
 using Torrimex.Navsuite.DataCaching;
+using Torrimex.Navsuite.EventMediator;
 using Torrimex.Navsuite.Common;
 using Torrimex.Navsuite.Services;
 using Torrimex.Navsuite.Common.UnitConversion;
@@ -216,6 +217,9 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
             // Needs the shared SounderHandler to exist already, because the service subscribes to
             // its setup events straight away.
             _SounderServiceUDP = new SounderServiceUDP(this, _sounderHandler);
+            // Setup changes the unit reports are published, so the panes' menus follow them.
+            _SounderServiceUDP.NoiseFilterChangedEvent += delegate(SounderNoiseFilter prNoiseFilter) { EventMediatorFacade.Publish(new NoiseFilterChangedEventArgs(prNoiseFilter)); };
+            _SounderServiceUDP.PulsePowerChangedEvent += delegate(SounderPulsePower prPulsePower) { EventMediatorFacade.Publish(new PulsePowerChangedEventArgs(prPulsePower)); };
         }
 
         /// <summary>

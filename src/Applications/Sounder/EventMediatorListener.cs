@@ -177,7 +177,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
         }
 
-        [Torrimex.Navsuite.EventMediatorInterface.EventHandler(typeof(EventMediatorPublishableEvents.NoiseFilterChangedEventArgs))]
+        [Torrimex.Navsuite.EventMediatorInterface.EventHandler(typeof(Torrimex.Navsuite.SounderSubscriptionUDP.NoiseFilterChangedEventArgs))]
         private void OnNoiseFilterChangedListener(SounderShared.SounderNoiseFilter noiseFilter)
         {
             try
@@ -191,7 +191,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
         }
 
-        [Torrimex.Navsuite.EventMediatorInterface.EventHandler(typeof(EventMediatorPublishableEvents.PulsePowerChangedEventArgs))]
+        [Torrimex.Navsuite.EventMediatorInterface.EventHandler(typeof(Torrimex.Navsuite.SounderSubscriptionUDP.PulsePowerChangedEventArgs))]
         private void OnPulsePowerChangedListener(SounderShared.SounderPulsePower pulsePower)
         {
             try

@@ -149,6 +149,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 				// Must run before the copy, since the rebuild resets the scroll index and replaces
 				// the arrays.
 				CheckDoInit();					// do any initialisation required...
+				AccumulateFish(prFish);
 
 
 				Buffer.BlockCopy(prPingData, 0, myPingDataA[myScrollIndex], 0, prPingData.Length);
@@ -204,6 +205,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			lock ( this )
 			{
 				CheckDoInit();						// do any initialisation required...
+				AccumulateFish(prFish);
 
 
 				// Pings alternate between the A and B buffers; only a B ping advances the slot, so

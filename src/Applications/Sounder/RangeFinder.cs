@@ -5,7 +5,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
     using Torrimex.Navsuite.SounderSubscriptionUDP;
     using Torrimex.Navsuite.TraceLoggingFilters;
     using Torrimex.Navsuite.Logging;
-    using Torrimex.Navsuite.Configuration;
     using ConvertConstants = Torrimex.Navsuite.Common.UnitConversion.Constants;
     using UnitConversion = Torrimex.Navsuite.Common.UnitConversion;
 

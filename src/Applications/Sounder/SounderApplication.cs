@@ -9,15 +9,10 @@ using Torrimex.Navsuite.Data.LocalData;
 using Torrimex.Navsuite.Common;
 using Torrimex.Navsuite.Common.PageController;
 using Torrimex.Navsuite.Common.PageController.Events;
-using Torrimex.Navsuite.Common.PageController.PageSettings;
 using Torrimex.Navsuite.Logging;
-using Torrimex.Navsuite.NSData;
 using Torrimex.Navsuite.SharedLocalModules;
 using Torrimex.Navsuite.SounderSubscription;
 using Torrimex.Navsuite.Services;
-using Torrimex.Navsuite.UserControls.SounderUserControls;
-using Torrimex.Navsuite.DeviceManagement;
-using Torrimex.Navsuite.Configuration;
 
 namespace Torrimex.Navsuite.Applications.Sounder
 {

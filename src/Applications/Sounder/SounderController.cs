@@ -12,7 +12,6 @@ using Torrimex.Navsuite.Common;
 using Torrimex.Navsuite.Logging;
 using Torrimex.Navsuite.SounderCommon;
 using Torrimex.Navsuite.SounderSubscription;
-using Torrimex.Navsuite.SounderUserControls;
 using Torrimex.Navsuite.TraceLoggingFilters;
 using Torrimex.Navsuite.UI;
 using Torrimex.Navsuite.SounderSubscriptionUDP;
@@ -3908,8 +3907,24 @@ namespace Torrimex.Navsuite.Applications.Sounder
       ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThresholdMixed;// END BOTTOMSCOPE
     }
 
+    /// <summary>
+    /// Shows the new range shift on the ruler, saves it, and moves the main subscription's window
+    /// to it when it changed.
+    /// </summary>
     private void UpdateRangeShiftView(int prCurrentRangeShift, int prNewRangeShift)
     {
+      _pane.usrRange.RangeShift = prNewRangeShift;
+      _pane.usrRange.RangeShiftCurrentUnits = CentimetersToCurrentUnitsInt(prNewRangeShift);
+      BagIt("rangeShift", prNewRangeShift.ToString(CultureInfo.InvariantCulture));
+
+      if (mySubscription == null || prCurrentRangeShift == prNewRangeShift)
+      {
+        return;
+      }
+
+      _pane._PDARight.SuspendAccumulator();
+      mySubscription.Offset = prNewRangeShift;
+      mySubscription.UpdateSubscription();
     }
 
     /// <summary>

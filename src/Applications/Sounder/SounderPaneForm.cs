@@ -13,6 +13,7 @@ using Torrimex.Navsuite.Logging;
 using Torrimex.Toolkit.LanguageTranslation;
 using Torrimex.Toolkit.ExceptionManagement;
 using Torrimex.Navsuite.SharedLocalModules;
+using DisplayModeOptions = Torrimex.Navsuite.Applications.Sounder.SounderCommon.DisplayModeOptions;
 
 namespace Torrimex.Navsuite.Applications.Sounder
 {
@@ -1029,10 +1030,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             if (isDataReady)
                             {
                                 isDataReady = false;
+                                // The accumulated fish are handed to the sonar scope in its own
+                                // fish type, then the list is cleared so the next batch starts
+                                // empty. The scaled ping is built from the accumulator's combined
+                                // output, not the raw ping, once enough pings have been collected.
+                                foreach (Torrimex.Navsuite.SounderCommon.Fish sounderFish in _PDARight.FishList)
+                                {
+                                    BottomScopeSonar.FishSonar fish = new BottomScopeSonar.FishSonar();
+                                    fish.Depth = sounderFish.Depth;
+                                    fish.Size = sounderFish.Size;
+                                    rScaledArray.Add(fish);
+                                }
                                 _PDARight.FishList.Clear();
-                                // The scaled ping is built from the accumulator's combined output,
-                                // not the raw ping, once enough pings have been collected. Its
-                                // fish list is cleared first so the next batch starts empty.
                                 rData = ScaleAndPreservePing(_PDARight.RenderData, args.Range, args.Depth, args.Offset, this._controller.ModeOverscanOn);
 
                             }
@@ -1203,7 +1212,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             for (int i = 0; i < _PDALeft.FishList.Count; i++)
                             {
                                 BottomScopeSonar.FishSonar fish = new BottomScopeSonar.FishSonar();
-                                SounderCommon.Fish sounderFish = (SounderCommon.Fish)_PDALeft.FishList[i];
+                                Torrimex.Navsuite.SounderCommon.Fish sounderFish = (Torrimex.Navsuite.SounderCommon.Fish)_PDALeft.FishList[i];
                                 fish.Depth = sounderFish.Depth;
                                 fish.Size = sounderFish.Size;
 
