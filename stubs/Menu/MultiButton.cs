@@ -124,7 +124,7 @@ namespace Torrimex.Navsuite.Common.UI
     {
       if (i < 0 || i >= myChildren.Count)
       {
-        throw new ArgumentOutOfRangeException("i", i,
+        throw new ArgumentOutOfRangeException("index", i,
           string.Format("Soft key '{0}/{1}' has {2} children; index {3} does not exist.",
                         PanelName, Name, myChildren.Count, i));
       }

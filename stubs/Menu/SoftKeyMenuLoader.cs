@@ -123,6 +123,11 @@ namespace Torrimex.Navsuite.Common.UI
         panelButtons[panelButtons.IndexOf(null)] = button;
       }
 
+      if (!panels.ContainsKey("MainPanel"))
+      {
+        throw Fail(file, "there is no panel 'MainPanel', where the menu starts");
+      }
+
       for (int i = 0; i < bindings.Length; i++)
       {
         if (bindings[i].Count == 0)

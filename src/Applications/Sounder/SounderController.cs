@@ -154,8 +154,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
       SetInitialValues();
       HookUpSounderEvents();
       DoFindSounder();
-      CreateSubscriptions();
+      // The units are settled first, so the subscriptions ask the unit for the range the ruler shows.
       HandleUnitsChange();
+      CreateSubscriptions();
 
       myConstructionComplete = true;
 
