@@ -33,7 +33,7 @@ namespace Torrimex.Navsuite.Host
 
             Form _form = new Form();
             _form.Text = "Sounder";
-            _form.ClientSize = new Size(1024, 700);
+            _form.ClientSize = new Size(960, 680);
             _form.KeyPreview = true;
             _pane.Dock = DockStyle.Fill;
             _pane.ApplicationMenu.Dock = DockStyle.Right;
