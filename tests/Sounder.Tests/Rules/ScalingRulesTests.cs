@@ -1,0 +1,89 @@
+using System.Linq;
+using Torrimex.Navsuite.Applications.Sounder;
+using Torrimex.Navsuite.SounderSubscriptionUDP;
+using Xunit;
+
+namespace Sounder.Tests.Rules
+{
+    public class ScalingRulesTests
+    {
+        private readonly SounderResizer _resizer = new SounderResizer();
+
+        public ScalingRulesTests()
+        {
+            TestEnvironment.Ensure();
+        }
+
+        private static byte[] Filled(int prLength, byte prValue)
+        {
+            return Enumerable.Repeat(prValue, prLength).ToArray();
+        }
+
+        // Samples 2..11 form the window; runs of 3, 2, 3, 2 give maxima 5, 7, 8, 6.
+        private static readonly byte[] Source = { 99, 99, 1, 5, 2, 7, 3, 3, 8, 1, 6, 4 };
+
+        [Fact]
+        public void GetRenderData_ShorterTarget_TakesTheMaximumOfEachRunFromTheOrigin()
+        {
+            byte[] _render = new byte[4];
+            _resizer.GetRenderData(Source, _render, 2, 10);
+            Assert.Equal(new byte[] { 5, 7, 8, 6 }, _render);
+        }
+
+        [Fact]
+        public void GetRenderData_LongerTarget_RepeatsEachSampleFromTheOrigin()
+        {
+            byte[] _render = new byte[5];
+            _resizer.GetRenderData(new byte[] { 99, 10, 20, 99 }, _render, 1, 2);
+            Assert.Equal(new byte[] { 10, 10, 10, 20, 20 }, _render);
+        }
+
+        [Fact]
+        public void ScaleData_WritesAtTheScaledOriginAndZeroesTheRestOfTheBuffer()
+        {
+            byte[] _compressed = Filled(8, 0xFF);
+            _resizer.ScaleData(Source, _compressed, 2, 10, 2, 4);
+            Assert.Equal(new byte[] { 0, 0, 5, 7, 8, 6, 0, 0 }, _compressed);
+
+            byte[] _expanded = Filled(8, 0xFF);
+            _resizer.ScaleData(new byte[] { 99, 10, 20, 99 }, _expanded, 1, 2, 1, 5);
+            Assert.Equal(new byte[] { 0, 10, 10, 10, 20, 20, 0, 0 }, _expanded);
+        }
+
+        [Fact]
+        public void BottomLock_WindowAboveTheSurface_LeavesThatShareOfTheDestinationBlank()
+        {
+            // Depth 10, zoom 40: the window starts at -15, so 15/40 of 20 samples (7) stay blank
+            // and source 0..24 is compressed into the remaining 13 (runs of 2, then 1).
+            byte[] _source = Enumerable.Range(0, 100).Select(i => (byte)i).ToArray();
+            byte[] _dest = Filled(20, 0xFF);
+            new BottomLockScaler().ScaleData(_source, _dest, 100, 40, 10);
+            Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 1, 3, 5, 7, 9, 11, 13, 15, 17, 19, 21, 23, 24 }, _dest);
+        }
+
+        [Fact]
+        public void BottomLock_WindowPastTheEndOfTheData_CutsTheOutputShortInProportion()
+        {
+            // Depth 549 cm, range 366 cm: the window is samples 200..400 but only 300 are valid,
+            // so half of the 100 output samples are filled from samples 200..299, in pairs.
+            byte[] _raw = new byte[400];
+            for (int i = 200; i < 300; i++)
+            {
+                _raw[i] = (byte)(i - 200);
+            }
+            for (int i = 300; i < 400; i++)
+            {
+                _raw[i] = 250;
+            }
+            byte[] _output = Filled(100, 0xFF);
+            new BottomLockScaler().ScaleData(_raw, 300, 549, 366, _output);
+
+            byte[] _expected = new byte[100];
+            for (int k = 0; k < 50; k++)
+            {
+                _expected[k] = (byte)(2 * k + 1);
+            }
+            Assert.Equal(_expected, _output);
+        }
+    }
+}
