@@ -24,6 +24,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Text;
 using System.Xml;
+using Torrimex.Navsuite.Logging;
 
 namespace Torrimex.Navsuite.Common.UI
 {
@@ -292,7 +293,7 @@ namespace Torrimex.Navsuite.Common.UI
         table.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0,3} {1,-55} <- {2}", i, Describe(delegates[i]),
                                        string.Join(", ", uses.ToArray())));
       }
-      Trace.WriteLine(table.ToString(), "SoftKeyMenu");
+      TraceLogFilter.Default.WriteLine(TraceLevel.Verbose, table.ToString());
     }
 
     private static string Describe(object item)

@@ -3910,7 +3910,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     /// <summary>
     /// Shows the new range shift on the ruler, saves it, and moves the main subscription's window
-    /// to it when it changed.
+    /// and the echogram's history to it when it changed.
     /// </summary>
     private void UpdateRangeShiftView(int prCurrentRangeShift, int prNewRangeShift)
     {
@@ -3923,9 +3923,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
         return;
       }
 
-      _pane._PDARight.SuspendAccumulator();
       mySubscription.Offset = prNewRangeShift;
       mySubscription.UpdateSubscription();
+      _pane._doRedrawBackBuffer = true;
     }
 
     /// <summary>

@@ -55,6 +55,17 @@ namespace Sounder.Tests.Jobs
             }
         }
 
+        /// <summary>The trace colour of the newest echogram column just below this share of its height.</summary>
+        private static int BottomLevel(PaneHarness prPane, double prShare)
+        {
+            BottomScopeSonar _sonar = prPane.Pane.usrScopeSonar;
+            using (Bitmap _shot = new Bitmap(_sonar.Width, _sonar.Height))
+            {
+                _sonar.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
+                return TraceLevel(prPane, _shot.GetPixel(_shot.Width - 2, (int)(_shot.Height * prShare) + 2));
+            }
+        }
+
         [Fact]
         public void SilentUnitShowsNoSounderDataUntilPingsReturn()
         {
@@ -109,6 +120,8 @@ namespace Sounder.Tests.Jobs
             Assert.Equal(300, p.Pane.usrRange.RangeShift);
             Assert.Equal(6400 + 300, p.Unit.RangeCm);
             p.PopupKey("OK");
+            p.Ping(4);
+            Assert.True(BottomLevel(p, (1200 - 300) / 3200.0) > 10);
 
             p.Press(null, "btnRangeShift");
             p.PopupKey("DOWN");
