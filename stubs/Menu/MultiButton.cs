@@ -29,10 +29,6 @@ namespace Torrimex.Navsuite.Common.UI
       SliderMinimum = sliderMinimum;
       SliderMaximum = sliderMaximum;
       mySliderValue = sliderMinimum;
-      if (myChildren.Count > 0)
-      {
-        myAdditionalButtonText = myChildren[0].Text;
-      }
 
       Size = new Size(SoftKeyLook.KeyWidth, SoftKeyLook.KeyHeight);
       SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer |

@@ -1031,13 +1031,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             {
                                 isDataReady = false;
                                 // The accumulated fish are handed to the sonar scope in its own
-                                // fish type, then the list is cleared so the next batch starts
-                                // empty. The scaled ping is built from the accumulator's combined
-                                // output, not the raw ping, once enough pings have been collected.
+                                // fish type, with depths from the top of the shown window, then
+                                // the list is cleared so the next batch starts empty. The scaled
+                                // ping is built from the accumulator's combined output, not the
+                                // raw ping, once enough pings have been collected.
                                 foreach (Torrimex.Navsuite.SounderCommon.Fish sounderFish in _PDARight.FishList)
                                 {
                                     BottomScopeSonar.FishSonar fish = new BottomScopeSonar.FishSonar();
-                                    fish.Depth = sounderFish.Depth;
+                                    fish.Depth = sounderFish.Depth - args.Offset;
                                     fish.Size = sounderFish.Size;
                                     rScaledArray.Add(fish);
                                 }
