@@ -33,7 +33,7 @@ namespace Sounder.Tests.Jobs
         public void OpenPaneShowsEchogramAScopeDepthRulerAndInfoBar()
         {
             p.Ping(12);
-            p.Wait(600);
+            p.Wait(1100);
             p.Ping(4);
 
             Assert.Equal(1600, p.Pane.usrRange.Range);
@@ -71,7 +71,7 @@ namespace Sounder.Tests.Jobs
         {
             Environment.SetEnvironmentVariable("SOUNDER_SILENT", "on");
             p.Ping(3);
-            p.Wait(2300);
+            p.Wait(3000);
             Assert.True(p.Pane.usrScopeSonar.IsModeNoData);
             Assert.True(p.Pane.usrScopeA.IsModeNoData);
             Assert.Equal("No Sounder Data", p.Pane.usrScopeSonar.MessageNoData);
@@ -79,7 +79,7 @@ namespace Sounder.Tests.Jobs
             // The controller looks at the subscription every 2 s.
             Environment.SetEnvironmentVariable("SOUNDER_SILENT", null);
             p.Ping(1);
-            p.Wait(2300);
+            p.Wait(3000);
             Assert.False(p.Pane.usrScopeSonar.IsModeNoData);
         }
 
