@@ -45,23 +45,16 @@ namespace Sounder.Tests.Jobs
 
             // The newest column of the echogram has the strong bottom echo at 12 m of the 16 m
             // range, and only weak noise a metre above it.
-            using (Bitmap _shot = new Bitmap(p.Pane.usrScopeSonar.Width, p.Pane.usrScopeSonar.Height))
-            {
-                p.Pane.usrScopeSonar.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
-                int _x = _shot.Width - 2;
-                int _bottomY = _shot.Height * 12 / 16;
-                Assert.True(TraceLevel(p, _shot.GetPixel(_x, _bottomY + 2)) > 10);
-                Assert.True(TraceLevel(p, _shot.GetPixel(_x, _bottomY - _shot.Height / 16)) < 5);
-            }
+            Assert.True(EchogramLevel(p, p.Pane.usrScopeSonar, 12 / 16.0) > 10);
+            Assert.True(EchogramLevel(p, p.Pane.usrScopeSonar, 11 / 16.0) < 5);
         }
 
-        /// <summary>The trace colour of the newest echogram column just below this share of its height.</summary>
-        private static int BottomLevel(PaneHarness prPane, double prShare)
+        /// <summary>The trace colour of an echogram's newest column just below this share of its height.</summary>
+        private static int EchogramLevel(PaneHarness prPane, BottomScopeSonar prSonar, double prShare)
         {
-            BottomScopeSonar _sonar = prPane.Pane.usrScopeSonar;
-            using (Bitmap _shot = new Bitmap(_sonar.Width, _sonar.Height))
+            using (Bitmap _shot = new Bitmap(prSonar.Width, prSonar.Height))
             {
-                _sonar.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
+                prSonar.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
                 return TraceLevel(prPane, _shot.GetPixel(_shot.Width - 2, (int)(_shot.Height * prShare) + 2));
             }
         }
@@ -121,7 +114,7 @@ namespace Sounder.Tests.Jobs
             Assert.Equal(6400 + 300, p.Unit.RangeCm);
             p.PopupKey("OK");
             p.Ping(4);
-            Assert.True(BottomLevel(p, (1200 - 300) / 3200.0) > 10);
+            Assert.True(EchogramLevel(p, p.Pane.usrScopeSonar, (1200 - 300) / 3200.0) > 10);
 
             p.Press(null, "btnRangeShift");
             p.PopupKey("DOWN");
@@ -452,11 +445,7 @@ namespace Sounder.Tests.Jobs
             p.Press("btnRangeZoomSplit", "btnSonarSplits");
             p.Press(null, "btnSonarSplits");
             p.Ping(6);
-            using (Bitmap _shot = new Bitmap(p.Pane.usrScopeSonarLeft.Width, p.Pane.usrScopeSonarLeft.Height))
-            {
-                p.Pane.usrScopeSonarLeft.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
-                Assert.True(TraceLevel(p, _shot.GetPixel(_shot.Width - 2, _shot.Height * 3 / 4 + 2)) > 10);
-            }
+            Assert.True(EchogramLevel(p, p.Pane.usrScopeSonarLeft, 3 / 4.0) > 10);
 
             // Another client leaves the unit on a range too short for this pane: after more than 25
             // such pings the pane shows no data and steps its range up (16 to 20 m), which the
