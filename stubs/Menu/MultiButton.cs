@@ -33,6 +33,7 @@ namespace Torrimex.Navsuite.Common.UI
       Size = new Size(SoftKeyLook.KeyWidth, SoftKeyLook.KeyHeight);
       SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer |
                ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+      SetStyle(ControlStyles.Selectable, false);
     }
 
     #region bound by the menu definition

@@ -88,6 +88,7 @@ namespace Torrimex.Navsuite.Common.UI
       Size = new Size(SoftKeyLook.KeyWidth, SoftKeyLook.KeyHeight);
       SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer |
                ControlStyles.UserPaint | ControlStyles.ResizeRedraw, true);
+      SetStyle(ControlStyles.Selectable, false);
     }
 
     protected override void OnPaint(PaintEventArgs e)

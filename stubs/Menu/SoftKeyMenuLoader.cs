@@ -20,11 +20,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
-using System.Text;
 using System.Xml;
-using Torrimex.Navsuite.Logging;
 
 namespace Torrimex.Navsuite.Common.UI
 {
@@ -136,8 +133,6 @@ namespace Torrimex.Navsuite.Common.UI
           throw Fail(file, string.Format("delegate {0} ({1}) is bound by no button", i, Describe(delegates[i])));
         }
       }
-
-      TraceBindings(file, delegates, bindings);
 
       return new SoftKeyMenu(panels);
     }
@@ -277,23 +272,6 @@ namespace Torrimex.Navsuite.Common.UI
       }
       bindings[position].Add(new Binding { Where = where, Attribute = attribute });
       return handler;
-    }
-
-    private static void TraceBindings(string file, IList delegates, List<Binding>[] bindings)
-    {
-      StringBuilder table = new StringBuilder();
-      table.AppendLine(file + " bindings:");
-      for (int i = 0; i < bindings.Length; i++)
-      {
-        List<string> uses = new List<string>();
-        foreach (Binding binding in bindings[i])
-        {
-          uses.Add(binding.Where + " " + binding.Attribute);
-        }
-        table.AppendLine(string.Format(CultureInfo.InvariantCulture, "{0,3} {1,-55} <- {2}", i, Describe(delegates[i]),
-                                       string.Join(", ", uses.ToArray())));
-      }
-      TraceLogFilter.Default.WriteLine(TraceLevel.Verbose, table.ToString());
     }
 
     private static string Describe(object item)

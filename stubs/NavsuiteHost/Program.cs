@@ -23,6 +23,7 @@ namespace Torrimex.Navsuite.Host
         [STAThread]
         private static void Main()
         {
+            System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
             Application.EnableVisualStyles();
 
             SounderApplication _application = new SounderApplication();

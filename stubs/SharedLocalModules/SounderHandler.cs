@@ -98,22 +98,21 @@ namespace Torrimex.Navsuite.SharedLocalModules.Sounder
         }
 
         /// <summary>Emits one ping now (the timer calls this too); nothing without a range or while silent.
-        /// The first ping after either reports the mode and setup first.</summary>
+        /// The first ping after either reports the mode and setup first; the first call after pinging
+        /// stops reports the inactive mode once.</summary>
         public void Ping()
         {
-            bool _starting;
+            bool _was, _now;
             lock (_lock)
             {
-                _starting = !_pinging;
-                _pinging = _rangeCm > 0 && !ReadFlag("SOUNDER_SILENT", false);
-                if (!_pinging) return;
+                _was = _pinging;
+                _now = _pinging = _rangeCm > 0 && !ReadFlag("SOUNDER_SILENT", false);
             }
-            if (_starting)
-            {
-                // Subscribers may call back into the Set methods here, so no lock is held.
-                Raise(OnSounderModeEventHandler, new SounderMode(SonarStateEnum.SonarStateActive));
-                ReportSetup();
-            }
+            // Subscribers may call back into the Set methods here, so no lock is held.
+            if (_was != _now)
+                Raise(OnSounderModeEventHandler, new SounderMode(_now ? SonarStateEnum.SonarStateActive : SonarStateEnum.SonarStateInactive));
+            if (!_now) return;
+            if (!_was) ReportSetup();
             SounderPingEventArgs _ping;
             lock (_lock) _ping = _rangeCm > 0 ? BuildPing() : null;
             if (_ping != null) Raise(OnSounderPingEvent, _ping);

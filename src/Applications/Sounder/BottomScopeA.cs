@@ -46,6 +46,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             try
             {
+                // Before the window exists a ping comes on the unit's own thread; drawing it there
+                // would meet the back buffers that the layout is replacing, so it is not drawn.
+                if (!IsHandleCreated || InvokeRequired)
+                {
+                    return;
+                }
+
                 UpdateAutoGain(prAmplitudeMax, prNoiseFloor, prFrequency, prIsMixedFrequency);
 
                 if (prData == null || prData.Length < MIN_PING_LENGTH)

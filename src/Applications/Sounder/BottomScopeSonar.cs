@@ -151,6 +151,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             try
             {
+                // Before the window exists a ping comes on the unit's own thread; drawing it there
+                // would meet the back buffers that the layout is replacing, so it is not drawn.
+                if (!IsHandleCreated || InvokeRequired)
+                {
+                    return;
+                }
+
                 _isPaused = false;
                 UpdateAutoGain(prAmplitudeMax, prNoiseFloor, prFrequency, prIsMixedFrequency);
 
@@ -175,7 +182,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
         }
 
         /// <summary>
-        /// Redraws one history column; column 0 is the newest (rightmost).
+        /// Redraws one history column; column 0 is the newest, which the next ping's column
+        /// (drawn after the redraw) then takes as the rightmost.
         /// </summary>
         public void UpdateBackBuffer(byte[] prData, int prColumn)
         {
@@ -188,7 +196,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 }
 
                 int width = _backBuffer.Width;
-                WriteColumn((_head - prColumn + width) % width, prData, BuildColourTable());
+                WriteColumn((_head + 1 - prColumn + width) % width, prData, BuildColourTable());
                 Invalidate();
             }
             catch (Exception e)

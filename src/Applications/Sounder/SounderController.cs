@@ -391,6 +391,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
       string lrBAGGainMixed = _app.GetStringProperty("sldGainMixed");
       myGainMixed = lrBAGGainMixed == "" ? GAIN_DEFAULT_200 : Convert.ToInt32(lrBAGGainMixed);
 
+      // Threshold200
+      string lrBAGThreshold200 = _app.GetStringProperty("sldThreshold200");
+      myThreshold200 = lrBAGThreshold200 == "" ? 0 : Convert.ToInt32(lrBAGThreshold200);
+
+      // Threshold50
+      string lrBAGThreshold50 = _app.GetStringProperty("sldThreshold50");
+      myThreshold50 = lrBAGThreshold50 == "" ? 0 : Convert.ToInt32(lrBAGThreshold50);
+
+      // ThresholdMixed
+      string lrBAGThresholdMixed = _app.GetStringProperty("sldThresholdMixed");
+      myThresholdMixed = lrBAGThresholdMixed == "" ? 0 : Convert.ToInt32(lrBAGThresholdMixed);
+
       // depth line visible
       string lrDepthLine = _app.GetStringProperty("selDepthLine") == "" ? "Off" : _app.GetStringProperty("selDepthLine");
       bool depthLineVisible = (lrDepthLine == "On") ? true : false;
@@ -2775,7 +2787,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         // restore the control.
         MultiButton mybtnSender = (MultiButton)sender;
 
-        mybtnSender.AdditionalButtonText = mySplitRatioPreserve.ToString();
+        mybtnSender.AdditionalButtonText = GetSplitRatioString(mySplitRatioPreserve);
         SetCurrentSplitRatio(mySplitRatioPreserve);
 
         UpdateSplitRatio(_pane.pnlScopes, _pane.pnlScopesRight, mySplitRatioPreserve);
@@ -3216,14 +3228,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
     {
       if (myMoveDepthLinePreserve == GUI_CONTROL_NULL)
       {
-        myMoveDepthLinePreserve = ((BottomScope)_pane.usrScopeSonar).DepthLineY;
+        myMoveDepthLinePreserve = ((BottomScope)_pane.usrScopeSonar).DepthLineY + DEPTH_LINE_WIDTH;
       }
 
       // One step moves the line by a twentieth of the panel height, down for "DOWN" and up
       // otherwise.
       int moveToNewDepth = e.EventTemplate.DomainData.StartsWith("DOWN") ? 1:-1;
       int moveToNewDepthLineY = moveToNewDepth * (_pane.pnlScopesRight.Height / 20);
-      int newLocationY = ((BottomScope)_pane.usrScopeA).DepthLineY+moveToNewDepthLineY;
+      int newLocationY = ((BottomScope)_pane.usrScopeA).DepthLineY + DEPTH_LINE_WIDTH + moveToNewDepthLineY;
 
       BottomScope.DepthLineMovedEventArgs args = new BottomScope.DepthLineMovedEventArgs(newLocationY);
 
@@ -3923,6 +3935,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         return;
       }
 
+      _pane._PDARight.ResumeAccumulator();
       mySubscription.Offset = prNewRangeShift;
       mySubscription.UpdateSubscription();
       _pane._doRedrawBackBuffer = true;

@@ -1061,7 +1061,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             // ping. The first ping of a pair is only held in the temp fields. The
                             // second publishes the larger of the two maxima and the larger of the
                             // two noise floors, so the shown values change once per pair.
-                            if ( args.Frequency == SounderPingFrequencys.Fast)
+                            if (args.IsMixedFrequencyMode)
                             {
                                 if (myToggle)
                                 {
@@ -1225,7 +1225,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             byte[] rData = ScaleAndPreservePingLeft(_PDALeft.RenderData, 
                                 args.Range, args.Depth, args.Offset, this._controller.ModeOverscanOn);
 
-                            if (args.Frequency == SounderPingFrequencys.Fast)
+                            if (args.IsMixedFrequencyMode)
                             {
                                 if (myToggleLeft)
                                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Torrimex.Navsuite.Applications.Sounder;
 using Torrimex.Navsuite.SounderCommon;
@@ -52,11 +53,17 @@ namespace Sounder.Tests.Jobs
         /// <summary>The trace colour of an echogram's newest column just below this share of its height.</summary>
         private static int EchogramLevel(PaneHarness prPane, BottomScopeSonar prSonar, double prShare)
         {
-            using (Bitmap _shot = new Bitmap(prSonar.Width, prSonar.Height))
+            using (Bitmap _shot = Shot(prSonar))
             {
-                prSonar.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
                 return TraceLevel(prPane, _shot.GetPixel(_shot.Width - 2, (int)(_shot.Height * prShare) + 2));
             }
+        }
+
+        private static Bitmap Shot(BottomScopeSonar prSonar)
+        {
+            Bitmap _shot = new Bitmap(prSonar.Width, prSonar.Height);
+            prSonar.DrawToBitmap(_shot, new Rectangle(Point.Empty, _shot.Size));
+            return _shot;
         }
 
         [Fact]
@@ -74,6 +81,12 @@ namespace Sounder.Tests.Jobs
             p.Ping(1);
             p.Wait(3000);
             Assert.False(p.Pane.usrScopeSonar.IsModeNoData);
+
+            // A unit that falls silent after pinging.
+            Environment.SetEnvironmentVariable("SOUNDER_SILENT", "on");
+            p.Ping(1);
+            p.Wait(3000);
+            Assert.True(p.Pane.usrScopeSonar.IsModeNoData);
         }
 
         [Fact]
@@ -98,6 +111,15 @@ namespace Sounder.Tests.Jobs
             Assert.Equal("Manual", p.Button("btnAuto").AdditionalButtonText);
             p.Ping(2);
             Assert.Equal(2000, p.Pane.usrRange.Range);
+
+            // The first column at the new range redraws the history, which holds that ping, and
+            // then draws the ping itself: it shows once, not twice.
+            p.Ping(1);
+            Assert.Equal(1, p.EchogramColumns);
+            using (Bitmap _shot = Shot(p.Pane.usrScopeSonar))
+            {
+                Assert.Contains(Enumerable.Range(0, _shot.Height), y => _shot.GetPixel(_shot.Width - 1, y) != _shot.GetPixel(_shot.Width - 2, y));
+            }
 
             p.Pane.ZoomEvent(Keys.Subtract);
             p.Ping(12);
@@ -302,12 +324,12 @@ namespace Sounder.Tests.Jobs
             int _middle = p.Pane.usrScopeSonar.Height / 2;
             Assert.Equal(_middle, p.Pane.usrScopeSonar.DepthLineY);
 
-            // The line is drawn 3 pixels above the row asked for, its own height.
+            // A step moves the line a twentieth of the panel, and Cancel puts it back.
             p.Press(null, "btnMoveDepthLine");
             p.PopupKey("DOWN");
-            Assert.Equal(_middle + p.Pane.pnlScopesRight.Height / 20 - 3, p.Pane.usrScopeSonar.DepthLineY);
+            Assert.Equal(_middle + p.Pane.pnlScopesRight.Height / 20, p.Pane.usrScopeSonar.DepthLineY);
             p.PopupKey("Cancel");
-            Assert.Equal(_middle - 3, p.Pane.usrScopeSonar.DepthLineY);
+            Assert.Equal(_middle, p.Pane.usrScopeSonar.DepthLineY);
 
             // Dragged with the mouse: moved while dragging, kept on release.
             int _line = p.Pane.usrScopeSonar.DepthLineY;
@@ -389,6 +411,9 @@ namespace Sounder.Tests.Jobs
             p.Pane.ZoomEvent(Keys.Add);
             p.Press("btnSettings", "btnPalette");
             p.Press("btnDisplay", "btnDepthValue");
+            p.Press("btnGainAndFilters", "btn50KHzThreshold");
+            p.Slide(7);
+            p.PopupKey("OK");
             p.Dispose();
 
             using (PaneHarness _restarted = new PaneHarness())
@@ -397,6 +422,8 @@ namespace Sounder.Tests.Jobs
                 Assert.Equal("Manual", _restarted.Button("btnAuto").AdditionalButtonText);
                 Assert.Equal(Color.Black.ToArgb(), _restarted.Pane.usrRange.BackColor.ToArgb());
                 Assert.False(_restarted.Pane.usrScopeSonar.ShowDepthValue);
+                _restarted.Press(null, "btnGainAndFilters");
+                Assert.Equal("7", _restarted.Button("btn50KHzThreshold").AdditionalButtonText);
             }
         }
 

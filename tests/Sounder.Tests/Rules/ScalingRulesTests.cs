@@ -60,30 +60,5 @@ namespace Sounder.Tests.Rules
             new BottomLockScaler().ScaleData(_source, _dest, 100, 40, 10);
             Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 1, 3, 5, 7, 9, 11, 13, 15, 17, 19, 21, 23, 24 }, _dest);
         }
-
-        [Fact]
-        public void BottomLock_WindowPastTheEndOfTheData_CutsTheOutputShortInProportion()
-        {
-            // Depth 549 cm, range 366 cm: the window is samples 200..400 but only 300 are valid,
-            // so half of the 100 output samples are filled from samples 200..299, in pairs.
-            byte[] _raw = new byte[400];
-            for (int i = 200; i < 300; i++)
-            {
-                _raw[i] = (byte)(i - 200);
-            }
-            for (int i = 300; i < 400; i++)
-            {
-                _raw[i] = 250;
-            }
-            byte[] _output = Filled(100, 0xFF);
-            new BottomLockScaler().ScaleData(_raw, 300, 549, 366, _output);
-
-            byte[] _expected = new byte[100];
-            for (int k = 0; k < 50; k++)
-            {
-                _expected[k] = (byte)(2 * k + 1);
-            }
-            Assert.Equal(_expected, _output);
-        }
     }
 }

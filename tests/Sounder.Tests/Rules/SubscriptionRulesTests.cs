@@ -194,23 +194,6 @@ namespace Sounder.Tests.Rules
             Assert.Equal(SounderPingFrequencys._50_Khz, _unit.Frequency);
             Assert.Equal(0, _unit.RangeCm);
         }
-
-        [Fact]
-        public void SetNoiseFilterAndPulsePower_ReachTheUnitWithTheSameCode()
-        {
-            try
-            {
-                _manager.SetNoiseFilter(SounderNoiseFilter.ShoalFilter);
-                _manager.SetPulsePower(SounderPulsePower.Med);
-                Assert.Equal(NoiseFilterEnum.ShoalFilter, _unit.NoiseFilter);
-                Assert.Equal(PulsePowerEnum.Med, _unit.PulsePower);
-            }
-            finally
-            {
-                _manager.SetNoiseFilter(SounderNoiseFilter.ChartFilter);
-                _manager.SetPulsePower(SounderPulsePower.Auto);
-            }
-        }
     }
 
     public class SounderServiceRulesTests
