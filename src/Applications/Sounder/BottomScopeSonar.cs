@@ -151,9 +151,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             try
             {
-                // Before the window exists a ping comes on the unit's own thread; drawing it there
-                // would meet the back buffers that the layout is replacing, so it is not drawn.
-                if (!IsHandleCreated || InvokeRequired)
+                if (!CanDrawPing)
                 {
                     return;
                 }
