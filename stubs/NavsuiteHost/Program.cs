@@ -1,9 +1,9 @@
 // Stand-in for the navigation-suite shell: it does the shell's part for the Sounder pane and no
-// more. It creates the application, gets its pane, hands the controller the soft-key menu, applies
-// the theme named by setting NAVSUITE_THEME (Bright, Normal or Dim), shows the pane and its menu in
-// one window, and forwards the keypad + and - keys (range) and the arrow keys. F2 stands for the
-// shell's units setting (it cycles the depth unit and publishes the change) and F3 for its language
-// setting (it publishes a language change).
+// more. It starts the UI-thread context, creates the application, gets its pane, hands the
+// controller the soft-key menu, applies the theme named by setting NAVSUITE_THEME (Bright, Normal or
+// Dim), shows the pane and its menu in one window, and forwards the keypad + and - keys (range) and
+// the arrow keys. F2 stands for the shell's units setting (it cycles the depth unit and publishes
+// the change) and F3 for its language setting (it publishes a language change).
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -25,6 +25,7 @@ namespace Torrimex.Navsuite.Host
         {
             System.Diagnostics.Trace.Listeners.Add(new System.Diagnostics.ConsoleTraceListener());
             Application.EnableVisualStyles();
+            SingletonApplicationContext.Initialise();
 
             SounderApplication _application = new SounderApplication();
             _application.Initialise();

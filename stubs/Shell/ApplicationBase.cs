@@ -236,29 +236,42 @@ namespace Torrimex.Navsuite.Applications.Common
     /// </summary>
     public static class SingletonApplicationContext
     {
+        private static Control _uiThread;
+
         /// <summary>
-        /// Calls the delegate on the thread of the program's first open form, queued when
-        /// prAsynchronous is set; with no form (or already on its thread) it is called at once.
+        /// The shell's call at its start, on its UI thread, before it loads any application: from
+        /// then on calls from other threads are queued on this thread and run once its message loop
+        /// runs.
+        /// </summary>
+        public static void Initialise()
+        {
+            _uiThread = new Control();
+            _uiThread.CreateControl();
+        }
+
+        /// <summary>
+        /// Calls the delegate on the UI thread, queued when prAsynchronous is set; on the UI thread,
+        /// or before the shell has started the context, it is called at once.
         /// </summary>
         public static void Invoke(Delegate prMethod, bool prAsynchronous, params object[] prArgs)
         {
-            Form _form = Application.OpenForms.Count > 0 ? Application.OpenForms[0] : null;
-            if (_form != null && _form.IsHandleCreated && _form.InvokeRequired)
+            Control _ui = _uiThread;
+            if (_ui != null && _ui.InvokeRequired)
             {
                 try
                 {
                     if (prAsynchronous)
                     {
-                        _form.BeginInvoke(prMethod, prArgs);
+                        _ui.BeginInvoke(prMethod, prArgs);
                     }
                     else
                     {
-                        _form.Invoke(prMethod, prArgs);
+                        _ui.Invoke(prMethod, prArgs);
                     }
                 }
                 catch (InvalidOperationException)
                 {
-                    // The form is closing; the work is dropped.
+                    // The program is closing; the work is dropped.
                 }
                 return;
             }

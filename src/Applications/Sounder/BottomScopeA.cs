@@ -46,11 +46,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             try
             {
-                if (!CanDrawPing)
-                {
-                    return;
-                }
-
                 UpdateAutoGain(prAmplitudeMax, prNoiseFloor, prFrequency, prIsMixedFrequency);
 
                 if (prData == null || prData.Length < MIN_PING_LENGTH)

@@ -151,11 +151,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             try
             {
-                if (!CanDrawPing)
-                {
-                    return;
-                }
-
                 _isPaused = false;
                 UpdateAutoGain(prAmplitudeMax, prNoiseFloor, prFrequency, prIsMixedFrequency);
 
