@@ -218,10 +218,10 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
 			{
 				try
 				{
-					// The outgoing args carry this subscription's offset and range and the shared
-					// destination buffer, which is overwritten by the next ping.
+					// The outgoing args carry this subscription's offset, range and sample count and
+					// the shared destination buffer, which is overwritten by the next ping.
 					SounderPingEventArgs lArgs = new SounderPingEventArgs(prArgs.PingID, prArgs.Depth, prArgs.AmplitudeMax, prArgs.NoiseFloor, 
-						_Offset, _Range, prArgs.Samples, prArgs.Frequency,
+						_Offset, _Range, _Samples, prArgs.Frequency,
 						prArgs.IsMixedFrequencyMode, _destinationData, prArgs.FishList);
 
 					// Auto accepts every frequency and marks the output as mixed; otherwise only
@@ -235,7 +235,9 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
 						{
 							_invalidRangeCounter = 0;
         
-                            if (_State != SubscriptionState.Active)
+                            // Only a range incompatibility is cleared here; any other state waits
+                            // for the window to be checked and the data delivered below.
+                            if (_State == SubscriptionState.IncompatibleRangeSettings)
                             {
                                 _State = SubscriptionState.Active;
                                 SubscriptionStateChangeEventArgs lStateChangeArgs = new SubscriptionStateChangeEventArgs(SubscriptionState.Active);

@@ -88,16 +88,19 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
         #region ISounderDevice Members
 
         /// <summary>
-        /// IDs start at 1 and increase. Neither the counter nor the dictionary is locked here,
-        /// while UpdateSubscription does lock. Adding a subscription does not send settings to the
-        /// unit; UpdateSubscription must be called for that.
+        /// IDs start at 1 and increase. The counter and the dictionary are locked here, as in
+        /// UpdateSubscription. Adding a subscription does not send settings to the unit;
+        /// UpdateSubscription must be called for that.
         /// </summary>
         public ISounderPingSubscription CreateSubscription()
         {
-            ISounderPingSubscription _subscription = new SounderSubscriptionProxy(++_ID, _sounderHandler, this);
-            _subscriptions.Add(_ID, _subscription);
+            lock (this)
+            {
+                ISounderPingSubscription _subscription = new SounderSubscriptionProxy(++_ID, _sounderHandler, this);
+                _subscriptions.Add(_ID, _subscription);
 
-            return _subscription;
+                return _subscription;
+            }
         }
 
         /// <summary>
@@ -105,9 +108,12 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
         /// </summary>
         public void RemoveSubscription(SounderSubscriptionProxy prSubscription)
         {
-            if (_subscriptions.ContainsKey(prSubscription.ID))
+            lock (this)
             {
-                _subscriptions.Remove(prSubscription.ID);
+                if (_subscriptions.ContainsKey(prSubscription.ID))
+                {
+                    _subscriptions.Remove(prSubscription.ID);
+                }
             }
 		}
 

@@ -58,6 +58,7 @@ namespace Sounder.Tests.Rules
                 Ping(1);
                 Assert.Single(_delivered);
                 Assert.False(_delivered[0].IsMixedFrequencyMode);
+                Assert.Equal(100, _delivered[0].Samples);
                 Assert.Equal(SubscriptionState.Active, _200.CurrentState);
             }
             finally
