@@ -52,14 +52,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 _cols.Add("col_DepthBorder", prSounderPalette.DepthBorder.ToArgb().ToString());
                 _cols.Add("col_DepthMoving", prSounderPalette.DepthMoving.ToArgb().ToString());
                 _cols.Add("col_InfoBackground", prSounderPalette.InfoBackground.ToArgb().ToString());
-                // Fonts are stored with Font.ToString, which gives a description of the font
-                // rather than a bare family name.
-                _cols.Add("col_InfoFont", prSounderPalette.InfoFont.ToString());
+                // Fonts are stored as their bare family name, the form FetchColors reads back.
+                _cols.Add("col_InfoFont", prSounderPalette.InfoFont.FontFamily.Name);
                 _cols.Add("col_InfoForeground", prSounderPalette.InfoForeground.ToArgb().ToString());
                 _cols.Add("col_LineMaxGain", prSounderPalette.LineMaxGain.ToArgb().ToString());
                 _cols.Add("col_LineThreshold", prSounderPalette.LineThreshold.ToArgb().ToString());
                 _cols.Add("col_RangeBackground", prSounderPalette.RangeBackground.ToArgb().ToString());
-                _cols.Add("col_RangeFont", prSounderPalette.RangeFont.ToString());
+                _cols.Add("col_RangeFont", prSounderPalette.RangeFont.FontFamily.Name);
                 _cols.Add("col_RangeForeground", prSounderPalette.RangeForeground.ToArgb().ToString());
                 _cols.Add("col_RangeLineLong", prSounderPalette.RangeLineLong.ToArgb().ToString());
                 _cols.Add("col_RangeLineShort", prSounderPalette.RangeLineShort.ToArgb().ToString());
@@ -111,8 +110,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                     _SounderPalette.DepthBorder = ConvertPropFromString(_colorPaletteRow["col_DepthBorder"]);
                     _SounderPalette.DepthMoving = ConvertPropFromString(_colorPaletteRow["col_DepthMoving"]);
                     _SounderPalette.InfoBackground = ConvertPropFromString(_colorPaletteRow["col_InfoBackground"]);
-                    // The stored text is passed to FontFamily as a family name and the size is
-                    // always 12, so any size saved in this column is not restored.
+                    // The stored text is the family name and the size is always 12.
                     _SounderPalette.InfoFont = new Font(new FontFamily(_colorPaletteRow["col_InfoFont"].ToString()), 12f);
                     _SounderPalette.InfoForeground = ConvertPropFromString(_colorPaletteRow["col_InfoForeground"]);
                     _SounderPalette.LineMaxGain = ConvertPropFromString(_colorPaletteRow["col_LineMaxGain"]);

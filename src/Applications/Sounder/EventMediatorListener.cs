@@ -52,11 +52,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
         protected virtual void OnSystemLanguageChanged(string newLanguage)
         {
-            // The field is read twice, so a handler removed on another thread between the check
-            // and the call can leave it null at the call.
-            if (OnSystemLanguageChanged_event != null)
+            // The field is read once, so a handler removed on another thread cannot leave it null
+            // at the call.
+            SystemLanguageChangedDelegate handler = OnSystemLanguageChanged_event;
+            if (handler != null)
             {
-                OnSystemLanguageChanged_event(newLanguage);
+                handler(newLanguage);
             }
         }
 
@@ -79,9 +80,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
         protected virtual void OnDepthUnitsChanged(Torrimex.Navsuite.Common.DepthUnits depthUnits)
         {
-            if (OnDepthUnitsChanged_event != null)
+            DepthUnitsChangedDelegate handler = OnDepthUnitsChanged_event;
+            if (handler != null)
             {
-                OnDepthUnitsChanged_event(depthUnits);
+                handler(depthUnits);
             }
         }
 
@@ -104,9 +106,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
         protected virtual void OnNoiseFilterChanged(SounderShared.SounderNoiseFilter noiseFilter)
         {
-            if (OnNoiseFilterChanged_event != null)
+            NoiseFilterChangedDelegate handler = OnNoiseFilterChanged_event;
+            if (handler != null)
             {
-                OnNoiseFilterChanged_event(noiseFilter);
+                handler(noiseFilter);
             }
         }
 
@@ -129,9 +132,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
         protected virtual void OnPulsePowerChanged(SounderShared.SounderPulsePower pulsePower)
         {
-            if (OnPulsePowerChanged_event != null)
+            PulsePowerChangedDelegate handler = OnPulsePowerChanged_event;
+            if (handler != null)
             {
-                OnPulsePowerChanged_event(pulsePower);
+                handler(pulsePower);
             }
         }
         #endregion
@@ -153,10 +157,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
             catch (System.Exception ex)
             {
-                // String.Insert returns a new string and the result is discarded, so the published
-                // exception carries its original message.
-                ex.Message.Insert(0, "Sounder: OnSystemLanguageChangedListener\n\n");
-                ExceptionManager.Publish(ex);
+                // The published exception carries the listener's name before the original message.
+                ExceptionManager.Publish(new ApplicationException(ex.Message.Insert(0, "Sounder: OnSystemLanguageChangedListener\n\n"), ex));
             }
         }
 
@@ -172,8 +174,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
             catch (System.Exception ex)
             {
-                ex.Message.Insert(0, "Sounder: OnDepthUnitsChangedListener\n\n");
-                ExceptionManager.Publish(ex);
+                ExceptionManager.Publish(new ApplicationException(ex.Message.Insert(0, "Sounder: OnDepthUnitsChangedListener\n\n"), ex));
             }
         }
 
@@ -186,8 +187,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
             catch (System.Exception ex)
             {
-                ex.Message.Insert(0, "Sounder: OnNoiseFilterChangedListener\n\n");
-                ExceptionManager.Publish(ex);
+                ExceptionManager.Publish(new ApplicationException(ex.Message.Insert(0, "Sounder: OnNoiseFilterChangedListener\n\n"), ex));
             }
         }
 
@@ -200,8 +200,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
             catch (System.Exception ex)
             {
-                ex.Message.Insert(0, "Sounder: OnPulsePowerChangedListener\n\n");
-                ExceptionManager.Publish(ex);
+                ExceptionManager.Publish(new ApplicationException(ex.Message.Insert(0, "Sounder: OnPulsePowerChangedListener\n\n"), ex));
             }
         }
 

@@ -83,15 +83,17 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			set
 			{
 				// Only 0 to 5 is accepted; other values and repeats are ignored. A change marks
-				// the arrays for rebuild on the next ping.
-				if (value >=0 && value <= 5 && _scrollSpeed != value)
+				// the arrays for rebuild on the next ping, and waits for a ping being averaged.
+				lock ( this )
 				{
-					_scrollSpeed = value;
+					if (value >=0 && value <= 5 && _scrollSpeed != value)
+					{
+						_scrollSpeed = value;
 
-					// re-init the arrays which hold the ping data, but don't change the scroll speed
-					if (_scrollSpeed != 5) // need to initialise to use auto-gain
+						// re-init the arrays which hold the ping data, but don't change the scroll speed
 						myDoInit = true;
-				}	
+					}
+				}
 			}
 		}
 
@@ -110,24 +112,27 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
 		public void InitPingData(int prScrollSpeed, int prHeight)
 		{
-
-			myPingDataLength  = prHeight;
-			myScrollIndex     = 0;
-			_scrollSpeed	 = prScrollSpeed;
-
-			// One slot per ping averaged into a render column, so speed 2 combines 3 pings per
-			// output line.
-			int lArrayLength  = prScrollSpeed + 1;
-			myPingDataA = new byte[lArrayLength][];
-			myPingDataB = new byte[lArrayLength][];
-
-			for ( int ii = 0; ii < lArrayLength; ii++ )
+			// Locked like the averaging, so a ping is never averaged over half-replaced arrays.
+			lock ( this )
 			{
-				myPingDataA[ii] = new byte[prHeight];
-				myPingDataB[ii] = new byte[prHeight];
-			}
+				myPingDataLength  = prHeight;
+				myScrollIndex     = 0;
+				_scrollSpeed	 = prScrollSpeed;
 
-			myRenderData = new byte[prHeight];
+				// One slot per ping averaged into a render column, so speed 2 combines 3 pings per
+				// output line.
+				int lArrayLength  = prScrollSpeed + 1;
+				myPingDataA = new byte[lArrayLength][];
+				myPingDataB = new byte[lArrayLength][];
+
+				for ( int ii = 0; ii < lArrayLength; ii++ )
+				{
+					myPingDataA[ii] = new byte[prHeight];
+					myPingDataB[ii] = new byte[prHeight];
+				}
+
+				myRenderData = new byte[prHeight];
+			}
 		}
 
 		/// <summary>

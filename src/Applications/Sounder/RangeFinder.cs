@@ -171,8 +171,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
     {
         public RangeFinderZoomMeters()
         {
-            // Zoom tables have no 0 entry, yet zoom stepping still skips index 0, so the first
-            // entry is never returned.
+            // Zoom tables have no 0 entry, so zoom stepping starts at index 0.
             _RangeValues = new int[] {
 										1,	//  1
 										2,	//  2
@@ -498,7 +497,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 		}
 
 		/// <summary>
-		/// Same as normal stepping on the zoom tables, without the zero step.
+		/// Same as normal stepping on the zoom tables, which have no zero step, so index 0 is used.
 		/// </summary>
 		public RangeSounder GetRangeSteppedZoom(int prCurrentValue, bool prIsIncrement)
 		{
@@ -534,7 +533,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 				break;
 			}
 
-			aReturnRangeInReportingUnits = aRangingWrapper.GetRangeStepped(aCurrentRangeInReportingUnits, prIsIncrement, false);
+			aReturnRangeInReportingUnits = aRangingWrapper.GetRangeStepped(aCurrentRangeInReportingUnits, prIsIncrement, true);
 			switch (aUnits)
 			{
 			case "Meters":

@@ -838,8 +838,11 @@ namespace Torrimex.Navsuite.Applications.Sounder
       // subtracted first, so 400 with zoom 1000 gives 0.
       int liNewOffset = args.offset - myZoomRange / 2;
       liNewOffset = liNewOffset < 0 ? 0 : liNewOffset;
-      mySubscriptionLeft.Offset = liNewOffset;
-      mySubscriptionLeft.UpdateSubscription();
+      if (mySubscriptionLeft != null)
+      {
+        mySubscriptionLeft.Offset = liNewOffset;
+        mySubscriptionLeft.UpdateSubscription();
+      }
     }
 
     public void OnSplitterEventHandler(object sender, SplitterEventArgs e)
@@ -982,12 +985,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         lock (this)
         {
-            // A newly created subscription gets the ping handler here and again below while it is
-            // inactive, so the handler can be attached more than once.
+            // A newly created subscription gets both handlers here; the ping handler makes it
+            // active, so the block below, which attaches them again after an unsubscribe, skips it.
             if (_app.SounderDevice != null && mySubscription == null)
             {
                 mySubscription = _app.SounderDevice.CreateSubscription();
                 mySubscription.OnPingDataEvent += _pane.SounderPingDataHandler;
+                mySubscription.CurrentStateChanged += new SubscriptionStateChangeEvent(mySubscription_CurrentStateChanged);
             }
 
           if (mySubscription != null)
@@ -1026,6 +1030,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             {
                 mySubscriptionLeft = _app.SounderDevice.CreateSubscription();
                 mySubscriptionLeft.OnPingDataEvent += _pane.SounderPingDataHandlerLeft;
+                mySubscriptionLeft.CurrentStateChanged += new SubscriptionStateChangeEvent(mySubscription_CurrentStateChanged);
             }
           
           int range;
@@ -1094,6 +1099,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
           mySubscriptionLeft.Offset = 0;
           mySubscriptionLeft.Range = 100;
           mySubscriptionLeft.OnPingDataEvent -= _pane.SounderPingDataHandlerLeft;
+          mySubscriptionLeft.CurrentStateChanged -= new SubscriptionStateChangeEvent(mySubscription_CurrentStateChanged);
           mySubscriptionLeft.UpdateSubscription();
         }
       }
@@ -1857,7 +1863,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       string lsColorPalette = _app.GetStringProperty("ColorPalette");
       if (lsColorPalette == "")
-          myColorPalette = 1;
+          myColorPalette = 7;
       else
           myColorPalette = Int32.Parse(lsColorPalette);
 
@@ -4516,7 +4522,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         else
         {
           // bottom
-          ratio = 0.9;
+          ratio = (_pane.pnlScopes.Height - 6) / (double)_pane.pnlScopes.Height;
           liDepthLineY = (int)(_pane.pnlScopes.Height - 6);
           myDepth = valrange - 3;
         }

@@ -178,8 +178,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 TimerCallback timerDelegate = new TimerCallback(OnTimerEvent);
                 TimeSpan timeSpanDue = new TimeSpan(0);
                 TimeSpan timeSpanPeriod = new TimeSpan(0,0,0,0,500);
-                // The timer starts at once with no initial delay and fires every 500 ms for the
-                // life of the pane. It drives the depth refresh and the ping keep-alive.
+                // The timer starts at once with no initial delay and fires every 500 ms until the
+                // pane is disposed. It drives the depth refresh and the ping keep-alive.
                 myTimer = new System.Threading.Timer(timerDelegate, null, timeSpanDue, timeSpanPeriod);
             }
 
@@ -204,6 +204,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 if (components != null) 
                 {
                     components.Dispose();
+                }
+                if (myTimer != null)
+                {
+                    myTimer.Dispose();
                 }
             }
             base.Dispose( disposing );
@@ -1552,8 +1556,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         if (UserEnd < pingStart)
                         {
                             // The window ends before the ping starts, so there are no raw samples
-                            // to take. A zero end makes the method return below without drawing
-                            // this column.
+                            // to take. A zero end makes the loop below skip this column.
                             rScaledEnd = 0;
                         }
                         else if (UserEnd > pingEnd)
@@ -1572,7 +1575,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         if (pingEnd < UserStart)
                         {
                             // The ping ends above the window, so it covers no display pixels. A
-                            // zero length here also stops the redraw below.
+                            // zero length here also skips this column below.
                             pingDelta = 0;
                         }
                         else if (pingEnd > UserEnd)
@@ -1583,7 +1586,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         }
                         else
                         {
-                            pingDelta = ((pingEnd - pingStart) / (UserEnd - UserStart)) * rDisplayLength - rScaledStart;
+                            pingDelta = ((pingEnd - UserStart) / (UserEnd - UserStart)) * rDisplayLength - rScaledStart;
                             // The scaled length is capped so the start plus the length never runs
                             // past the bottom of the display.
                             pingDelta = (pingDelta > (rDisplayLength -rScaledStart)) ? (rDisplayLength -rScaledStart) : pingDelta;
@@ -1594,7 +1597,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         // columns of 0 in them this affects auto gain. So if the width height turn out
                         // to be 0 don't modify the rendered image
                         if (rScaledEnd == 0 || pingDelta == 0)
-                            return;
+                            continue;
                         // resampled and paginated
                         else
                             mySounderResizer.ScaleData(aPing.SPPingData, lRenderData,

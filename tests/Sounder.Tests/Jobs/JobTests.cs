@@ -82,10 +82,9 @@ namespace Sounder.Tests.Jobs
             p.Wait(3000);
             Assert.False(p.Pane.usrScopeSonar.IsModeNoData);
 
-            // A unit that falls silent after pinging.
+            // A unit that falls silent after pinging reports it, which shows at once.
             Environment.SetEnvironmentVariable("SOUNDER_SILENT", "on");
             p.Ping(1);
-            p.Wait(3000);
             Assert.True(p.Pane.usrScopeSonar.IsModeNoData);
         }
 
@@ -401,8 +400,10 @@ namespace Sounder.Tests.Jobs
             ColorsDataXML _colors = new ColorsDataXML();
             SounderPalette _palette = _colors.FetchColors(1);
             _palette.TraceBackground = Color.FromArgb(1, 2, 3);
+            _palette.InfoFont = new Font(FontFamily.GenericMonospace, 12f);
             _colors.SaveColors(1, _palette);
             Assert.Equal(Color.FromArgb(1, 2, 3).ToArgb(), _colors.FetchColors(1).TraceBackground.ToArgb());
+            Assert.Equal(FontFamily.GenericMonospace.Name, _colors.FetchColors(1).InfoFont.FontFamily.Name);
         }
 
         [Fact]

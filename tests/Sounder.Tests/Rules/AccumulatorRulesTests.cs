@@ -57,6 +57,14 @@ namespace Sounder.Tests.Rules
             _pda.ScrollSpeed = 0;
             Assert.True(_pda.StandardPingData(new byte[] { 6, 9 }, null));
             Assert.Equal(new byte[] { 6, 9 }, _pda.RenderData);
+
+            // Raised to the slowest speed, 5, six pings make a line.
+            _pda.ScrollSpeed = 5;
+            for (int i = 0; i < 5; i++)
+            {
+                Assert.False(_pda.StandardPingData(new byte[] { 6, 9 }, null));
+            }
+            Assert.True(_pda.StandardPingData(new byte[] { 6, 9 }, null));
         }
 
         [Fact]

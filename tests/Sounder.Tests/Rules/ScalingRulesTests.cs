@@ -1,4 +1,7 @@
+using System.Drawing;
 using System.Linq;
+using System.Reflection;
+using Sounder.Tests.Jobs;
 using Torrimex.Navsuite.Applications.Sounder;
 using Torrimex.Navsuite.SounderSubscriptionUDP;
 using Xunit;
@@ -59,6 +62,32 @@ namespace Sounder.Tests.Rules
             byte[] _dest = Filled(20, 0xFF);
             new BottomLockScaler().ScaleData(_source, _dest, 100, 40, 10);
             Assert.Equal(new byte[] { 0, 0, 0, 0, 0, 0, 0, 1, 3, 5, 7, 9, 11, 13, 15, 17, 19, 21, 23, 24 }, _dest);
+        }
+
+        [Fact]
+        public void RedrawBackBuffer_ScalesEachStoredPingToTheNewWindowAndSkipsOnlyPingsOutsideIt()
+        {
+            using (PaneHarness _p = new PaneHarness())
+            {
+                // Newest first, for the window 500..2500: a ping of 0..1500 fills the upper half only,
+                // one of 0..400 lies above the window, and an overscan ping of 500..4500 fills it all.
+                HistoryVisible _history = new HistoryVisible(10);
+                int _samples = _p.Pane.SamplesPerDevicePing;
+                _history.InsertPing(new SounderPing(null, 0, 4000, 500, true, Filled(_samples, 200)));
+                _history.InsertPing(new SounderPing(null, 0, 400, 0, true, Filled(_samples, 200)));
+                _history.InsertPing(new SounderPing(null, 0, 1500, 0, true, Filled(_samples, 200)));
+                BottomScopeSonar _sonar = _p.Pane.usrScopeSonar;
+                _sonar.SetSurfacesToBackgroundColor();
+                typeof(SounderPaneForm).GetMethod("RedrawBackBuffer", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(_p.Pane, new object[] { _history, _sonar, 2000, 500 });
+
+                Bitmap _buffer = PaneHarness.Field<Bitmap>(_sonar, "_backBuffer");
+                int _head = PaneHarness.Field<int>(_sonar, "_head");
+                int _height = _sonar.Height;
+                Color _echo = _buffer.GetPixel((_head + 1) % _buffer.Width, _height / 4);
+                Assert.NotEqual(_echo, _buffer.GetPixel((_head + 1) % _buffer.Width, _height * 3 / 5));
+                Assert.Equal(_echo, _buffer.GetPixel((_head - 1 + _buffer.Width) % _buffer.Width, _height * 3 / 5));
+            }
         }
     }
 }
