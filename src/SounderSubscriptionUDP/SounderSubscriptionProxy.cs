@@ -42,7 +42,7 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
 		private int _Range;
 		private int _Samples = DEFAULT_SAMPLE_SIZE;
 		private Socket _SounderSocket;
-		private SounderPingFrequencys _Frequency = SounderPingFrequencys.PingFrequency50kHz;		
+		private SounderPingFrequencys _Frequency = SounderPingFrequencys._50_Khz;		
         private SubscriptionState _State = SubscriptionState.NonActive;
 		
 		private byte[] _destinationData;
@@ -226,9 +226,9 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
 
 					// Auto accepts every frequency and marks the output as mixed; otherwise only
 					// the matching frequency passes.
-					if (_Frequency == SounderPingFrequencys.PingFrequencyAuto || _Frequency == prArgs.Frequency)
+					if (_Frequency == SounderPingFrequencys.Auto || _Frequency == prArgs.Frequency)
 					{
-						lArgs.IsMixedFrequencyMode = _Frequency == SounderPingFrequencys.PingFrequencyAuto;
+						lArgs.IsMixedFrequencyMode = _Frequency == SounderPingFrequencys.Auto;
 						// The sonar range must cover the requested range, or the window would lie
 						// past the end of the data.
 						if (prArgs.Range >= _Range)

@@ -6,22 +6,13 @@ using System;
 namespace Torrimex.Navsuite.SounderCommon
 {
     /// <summary>
-    /// Ping frequencies. Several names stand for one value because the callers use different names
-    /// for the same frequency: 50 kHz, 200 kHz, and both in turn (Auto).
+    /// Ping frequencies: 50 kHz, 200 kHz, and both in turn (Auto).
     /// </summary>
     public enum SounderPingFrequencys
     {
         _50_Khz = 0,
-        PingFrequency50kHz = 0,
-        Frequency50kHz = 0,
-        KHz50 = 0,
         _200_Khz = 1,
-        Frequency200kHz = 1,
-        KHz200 = 1,
-        Auto = 2,
-        PingFrequencyAuto = 2,
-        Fast = 2,
-        Mixed = 2
+        Auto = 2
     }
 
     /// <summary>

@@ -7,16 +7,13 @@ using Torrimex.Navsuite.Services;
 namespace Torrimex.Navsuite.SounderSubscription
 {
     /// <summary>
-    /// Subscription states. Subscribed is Active under the name the pane reads, and RangeChanged is
-    /// IncompatibleRangeSettings under the name the pane's range recovery reads.
+    /// Subscription states.
     /// </summary>
     public enum SubscriptionState
     {
         NonActive = 0,
         Active = 1,
-        Subscribed = 1,
-        IncompatibleRangeSettings = 2,
-        RangeChanged = 2
+        IncompatibleRangeSettings = 2
     }
 
     public delegate void PingDataEvent(object sender, SounderPingEventArgs args);

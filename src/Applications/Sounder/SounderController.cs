@@ -501,11 +501,11 @@ namespace Torrimex.Navsuite.Applications.Sounder
       }
       else
       {
-        if (liSounderPingFrequency == SounderPingFrequencys.KHz200)
+        if (liSounderPingFrequency == SounderPingFrequencys._200_Khz)
         {
           AutoChangeGain200(args.gain);
         }
-        else if (liSounderPingFrequency == SounderPingFrequencys.KHz50)
+        else if (liSounderPingFrequency == SounderPingFrequencys._50_Khz)
         {
           AutoChangeGain50(args.gain);
         }
@@ -526,7 +526,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       }
       else
       {
-        if (liSounderPingFrequency == SounderPingFrequencys.KHz200)
+        if (liSounderPingFrequency == SounderPingFrequencys._200_Khz)
         {
           AutoChangeThreshold200(args.threshold);
         }
@@ -941,14 +941,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
     {
         GetSounderService();
 
-        // A subscription is created again only when it is missing or not in the Subscribed state,
+        // A subscription is created again only when it is missing or not in the Active state,
         // so calling this repeatedly does not create duplicates.
-        if (mySubscription == null || mySubscription.CurrentState != SubscriptionState.Subscribed)
+        if (mySubscription == null || mySubscription.CurrentState != SubscriptionState.Active)
         {
             DoSounderSubscribe(GetDeviceRangeFromUserRange(_pane.usrRange.Range));
         }
 
-        if (mySubscriptionLeft == null || mySubscriptionLeft.CurrentState != SubscriptionState.Subscribed)
+        if (mySubscriptionLeft == null || mySubscriptionLeft.CurrentState != SubscriptionState.Active)
         {
             DoSounderSubscribeLeft(GetDeviceRangeFromUserRange(_pane.usrRange.Range));
         }
@@ -1671,7 +1671,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       string lsState = GetSubscriptionState();
       // only show data or no data
 
-      if (lsState == "Null" || lsState != SubscriptionState.Subscribed.ToString())
+      if (lsState == "Null" || lsState != SubscriptionState.Active.ToString())
       {   
         SoftKeyMenu mysoftKeyMenu = _pane.ApplicationMenu;
 
@@ -1705,7 +1705,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         }
 
         // range recovery if an invalid range triggers the no data state.
-        if (Torrimex.Navsuite.Common.AppSettingsHelper.AutomaticallyAttemptRecoveryFromNoSounderData && (lsState == SubscriptionState.RangeChanged.ToString()))
+        if (Torrimex.Navsuite.Common.AppSettingsHelper.AutomaticallyAttemptRecoveryFromNoSounderData && (lsState == SubscriptionState.IncompatibleRangeSettings.ToString()))
         {
             int liCurrentRange = _pane.usrRange.Range;
 
@@ -2120,15 +2120,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
         switch (myFrequency)
         {
             case FrequencyOptions.KHz200:
-                mySubscription.Frequency = SounderPingFrequencys.KHz200;
+                mySubscription.Frequency = SounderPingFrequencys._200_Khz;
                 break;
 
             case FrequencyOptions.KHz50:
-                mySubscription.Frequency = SounderPingFrequencys.KHz50;
+                mySubscription.Frequency = SounderPingFrequencys._50_Khz;
                 break;
 
             case FrequencyOptions.Mixed:
-                mySubscription.Frequency = SounderPingFrequencys.Mixed;
+                mySubscription.Frequency = SounderPingFrequencys.Auto;
                 break;
         }
 
@@ -2140,15 +2140,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
         switch (myFrequency)
         {
             case FrequencyOptions.KHz200:
-                mySubscriptionLeft.Frequency = SounderPingFrequencys.KHz200;
+                mySubscriptionLeft.Frequency = SounderPingFrequencys._200_Khz;
                 break;
 
             case FrequencyOptions.KHz50:
-                mySubscriptionLeft.Frequency = SounderPingFrequencys.KHz50;
+                mySubscriptionLeft.Frequency = SounderPingFrequencys._50_Khz;
                 break;
 
             case FrequencyOptions.Mixed:
-                mySubscriptionLeft.Frequency = SounderPingFrequencys.Mixed;
+                mySubscriptionLeft.Frequency = SounderPingFrequencys.Auto;
                 break;
         }
 
@@ -3587,15 +3587,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
             switch (myFrequency)
             {
                 case FrequencyOptions.KHz200:
-                    mySubscription.Frequency = SounderPingFrequencys.KHz200;
+                    mySubscription.Frequency = SounderPingFrequencys._200_Khz;
                     break;
 
                 case FrequencyOptions.KHz50:
-                    mySubscription.Frequency = SounderPingFrequencys.KHz50;
+                    mySubscription.Frequency = SounderPingFrequencys._50_Khz;
                     break;
 
                 case FrequencyOptions.Mixed:
-                    mySubscription.Frequency = SounderPingFrequencys.Mixed;
+                    mySubscription.Frequency = SounderPingFrequencys.Auto;
                     break;
             }
 
@@ -3627,15 +3627,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
             switch (myFrequency)
             {
                 case FrequencyOptions.KHz200:
-                    mySubscriptionLeft.Frequency = SounderPingFrequencys.KHz200;
+                    mySubscriptionLeft.Frequency = SounderPingFrequencys._200_Khz;
                     break;
 
                 case FrequencyOptions.KHz50:
-                    mySubscriptionLeft.Frequency = SounderPingFrequencys.KHz50;
+                    mySubscriptionLeft.Frequency = SounderPingFrequencys._50_Khz;
                     break;
 
                 case FrequencyOptions.Mixed:
-                    mySubscriptionLeft.Frequency = SounderPingFrequencys.Mixed;
+                    mySubscriptionLeft.Frequency = SounderPingFrequencys.Auto;
                     break;
             }
 
@@ -4088,7 +4088,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
           // whatever frequency is selected.
           if (mySubscription != null)
           {
-            mySubscription.Frequency = SounderPingFrequencys.KHz200;
+            mySubscription.Frequency = SounderPingFrequencys._200_Khz;
             mySubscription.UpdateSubscription();
             UpdateGainThreshold200View();
           }
@@ -4096,7 +4096,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
           if (mySubscriptionLeft != null)
           {
             mySubscriptionLeft.Offset = 0;
-            mySubscriptionLeft.Frequency = SounderPingFrequencys.KHz50;
+            mySubscriptionLeft.Frequency = SounderPingFrequencys._50_Khz;
             mySubscriptionLeft.UpdateSubscription();
             UpdateGainThreshold50LeftView();
           }

@@ -951,13 +951,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             {
                                 switch (frequency)
                                 {
-                                    case SounderPingFrequencys.Fast:
+                                    case SounderPingFrequencys.Auto:
                                         strFrequency = LT.Get("Mixed");
                                         break;
-                                    case SounderPingFrequencys.Frequency200kHz:
+                                    case SounderPingFrequencys._200_Khz:
                                         strFrequency = LT.Get("200kHz");
                                         break;
-                                    case SounderPingFrequencys.Frequency50kHz:
+                                    case SounderPingFrequencys._50_Khz:
                                         strFrequency = LT.Get("50kHz");
                                         break;
                                 }
@@ -1061,10 +1061,11 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         // display the data
                         try
                         {
-                            // In Fast mode pings alternate, so results are stored on every other
-                            // ping. The first ping of a pair is only held in the temp fields. The
-                            // second publishes the larger of the two maxima and the larger of the
-                            // two noise floors, so the shown values change once per pair.
+                            // In mixed frequency mode pings alternate, so results are stored on
+                            // every other ping. The first ping of a pair is only held in the temp
+                            // fields. The second publishes the larger of the two maxima and the
+                            // larger of the two noise floors, so the shown values change once per
+                            // pair.
                             if (args.IsMixedFrequencyMode)
                             {
                                 if (myToggle)
