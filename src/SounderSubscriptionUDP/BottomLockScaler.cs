@@ -16,12 +16,12 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
         protected const double DEPTH_MIN_MULTIPLIER = 0.625;
         protected const double DEPTH_MAX_MULTIPLIER = 0.375;
         private const double SpeedOfSoundInWater = 1463.04;
-        private const double SampleRate = (double)0.000025;
+        private const double SampleRate = 0.000025;
         private const double CmPerSample = 1.8288;
         /// <summary>
         /// About 0.5468 samples per cm, since each sample covers 1.8288 cm.
         /// </summary>
-        private const double SamplePerCm = (double)1 / CmPerSample;
+        private const double SamplePerCm = 1 / CmPerSample;
 
         private int lastGoodDepth;
 
@@ -35,22 +35,12 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
         {
             int destDepthOffset;
             double sourceMinOffset, sourceMaxOffset;
-            double sourceStartOffset, destMaxOffset;
-            double sourceResizeLength, resizehelper;
-            int currentDepth = prDepth;
-
-            if (prDepth == 0)
-            {
-                currentDepth = prDepth;
-            }
-            else
-            {
-                currentDepth = prDepth;
-            }
+            double sourceStartOffset, sourceEndOffset;
+            double destResizeLength, sourceResizeLength;
 
             // symethrical with bottom as centre
-            sourceMinOffset = currentDepth - prZoomRange * DEPTH_MIN_MULTIPLIER;
-            sourceMaxOffset = currentDepth + prZoomRange * DEPTH_MAX_MULTIPLIER;
+            sourceMinOffset = prDepth - prZoomRange * DEPTH_MIN_MULTIPLIER;
+            sourceMaxOffset = prDepth + prZoomRange * DEPTH_MAX_MULTIPLIER;
 
             // When the window starts above the surface, the destination is left blank for that
             // share and the copy starts at the first source sample. For example a depth of 100
@@ -59,19 +49,19 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
             {
                 sourceStartOffset = 0;
                 destDepthOffset = (int)((Math.Abs(sourceMinOffset) * prDestData.Length) / prZoomRange);
-                destMaxOffset = (int)(((prZoomRange + sourceMinOffset) * prSourceData.Length) / prSourceRange);
+                sourceEndOffset = (int)(((prZoomRange + sourceMinOffset) * prSourceData.Length) / prSourceRange);
             }
             else
             {
                 destDepthOffset = 0;
                 sourceStartOffset = prSourceData.Length * sourceMinOffset / prSourceRange;
-                destMaxOffset = prSourceData.Length * sourceMaxOffset / prSourceRange;
+                sourceEndOffset = prSourceData.Length * sourceMaxOffset / prSourceRange;
             }
 
-            resizehelper = destMaxOffset - sourceStartOffset;
-            sourceResizeLength = prDestData.Length - destDepthOffset;
+            sourceResizeLength = sourceEndOffset - sourceStartOffset;
+            destResizeLength = prDestData.Length - destDepthOffset;
 
-            resizer.ScaleData(prSourceData, prDestData, (int)sourceStartOffset, (int)resizehelper, destDepthOffset, (int)sourceResizeLength);
+            resizer.ScaleData(prSourceData, prDestData, (int)sourceStartOffset, (int)sourceResizeLength, destDepthOffset, (int)destResizeLength);
         }
 
         /// <summary>
@@ -113,7 +103,7 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
             int rawEnd = zoomDepthInSamples + zoomRangeInSamples;
 			
 			// Ensure that we can handle the situation where the data sizes are not the same
-			double scalingFactor = (double)outputData.Length / (double)zoomRangeInSamples;
+			double scalingFactor = (double)outputData.Length / zoomRangeInSamples;
 			
 			// Check for the case when the depth is too small, and also the range is smaller than the specified range,
 			// and select the beginning of the buffer in that case.

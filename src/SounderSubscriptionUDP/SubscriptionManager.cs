@@ -133,7 +133,7 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
 			// Whenever a client subscribes this is called
 
             int _deepestRange = 0, _subscription_ping_range = 0;
-            bool _dual100 = false, _dual50 = false, _singleMode = false;
+            bool _requested200 = false, _requested50 = false, _requestedAuto = false;
             SounderPingFrequencys _freqCommon; // needs to be converted to UDP
 
             // Determine the deepest range
@@ -153,35 +153,34 @@ namespace Torrimex.Navsuite.SounderSubscriptionUDP
                     // Also determine the requested frequencies
                     if (_item.Frequency == SounderPingFrequencys._50_Khz)
                     {
-                        _dual50 = true;
+                        _requested50 = true;
                     }
                     if (_item.Frequency == SounderPingFrequencys._200_Khz)
                     {
-                        // The flag name does not match: it is set for the 200 kHz request.
-                        _dual100 = true;
+                        _requested200 = true;
                     }
                     if (_item.Frequency == SounderPingFrequencys.Auto)
                     {
-                        _singleMode = true;
+                        _requestedAuto = true;
                     }
                 }
             }
 
             // Auto wins whenever any subscriber asks for it, or when both 50 and 200 kHz are
             // requested. With no subscribers the default is 50 kHz.
-            if (_singleMode == true)
+            if (_requestedAuto == true)
             {
                 _freqCommon = SounderPingFrequencys.Auto;
             }
-            else if (_dual50 == true && _dual100 == true)
+            else if (_requested50 == true && _requested200 == true)
             {
                 _freqCommon = SounderPingFrequencys.Auto;
             }
-            else if (_dual50 == true && _dual100 == false)
+            else if (_requested50 == true && _requested200 == false)
             {
                 _freqCommon = SounderPingFrequencys._50_Khz;
             }
-            else if (_dual50 == false && _dual100 == true)
+            else if (_requested50 == false && _requested200 == true)
             {
                 _freqCommon = SounderPingFrequencys._200_Khz;
             }
