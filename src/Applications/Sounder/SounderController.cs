@@ -237,7 +237,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         _pane.usrBarInfo.Units = lrRangeSounder.RangeUnitsDisplay;
 
         // update the depth units on the controls that digsplay depths
-        ((BottomScope)_pane.usrScopeSonar).DepthUnits = lrRangeSounder.RangeUnitsDisplay;
+        _pane.usrScopeSonar.DepthUnits = lrRangeSounder.RangeUnitsDisplay;
       }
     }
 
@@ -250,35 +250,35 @@ namespace Torrimex.Navsuite.Applications.Sounder
       _pane.OnAutoRangeEventHandler += this.OnAutoRange;
       _pane.OnDeviceRangeChangedEventHandler += this.OnDeviceRangeChanged;
       // usrScopeSonar events
-      ((BottomScope)_pane.usrScopeSonar).OnGainChangedEventHandler += this.OnAutoGain;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnGainChangedEventHandler += this.OnAutoGainLeft;
-      ((BottomScope)_pane.usrScopeSonar).OnThresholdChangedEventHandler += this.OnAutoThreshold;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnThresholdChangedEventHandler += this.OnAutoThresholdLeft;
+      _pane.usrScopeSonar.OnGainChangedEventHandler += this.OnAutoGain;
+      _pane.usrScopeSonarLeft.OnGainChangedEventHandler += this.OnAutoGainLeft;
+      _pane.usrScopeSonar.OnThresholdChangedEventHandler += this.OnAutoThreshold;
+      _pane.usrScopeSonarLeft.OnThresholdChangedEventHandler += this.OnAutoThresholdLeft;
       // drag events
-      ((BottomScope)_pane.usrScopeA).OnDepthNewEventHandler += this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeALeft).OnDepthNewEventHandler += this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeSonar).OnDepthNewEventHandler += this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnDepthNewEventHandler += this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeA).OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
-      ((BottomScope)_pane.usrScopeALeft).OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
-      ((BottomScope)_pane.usrScopeSonar).OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
+      _pane.usrScopeA.OnDepthNewEventHandler += this.OnDepthNew;
+      _pane.usrScopeALeft.OnDepthNewEventHandler += this.OnDepthNew;
+      _pane.usrScopeSonar.OnDepthNewEventHandler += this.OnDepthNew;
+      _pane.usrScopeSonarLeft.OnDepthNewEventHandler += this.OnDepthNew;
+      _pane.usrScopeA.OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
+      _pane.usrScopeALeft.OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
+      _pane.usrScopeSonar.OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
+      _pane.usrScopeSonarLeft.OnDepthLineMovedEventHandler += this.OnDepthLineMoved;
       // mouse events
-      ((BottomScope)_pane.usrScopeA).OnMouseMovedEventHandler += this.OnMouseMoved;
-      ((BottomScope)_pane.usrScopeALeft).OnMouseMovedEventHandler += this.OnMouseMovedLeft;
-      ((BottomScope)_pane.usrScopeSonar).OnMouseMovedEventHandler += this.OnMouseMoved;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnMouseMovedEventHandler += this.OnMouseMovedLeft;
+      _pane.usrScopeA.OnMouseMovedEventHandler += this.OnMouseMoved;
+      _pane.usrScopeALeft.OnMouseMovedEventHandler += this.OnMouseMovedLeft;
+      _pane.usrScopeSonar.OnMouseMovedEventHandler += this.OnMouseMoved;
+      _pane.usrScopeSonarLeft.OnMouseMovedEventHandler += this.OnMouseMovedLeft;
       _pane.usrScopeSonar.OnSonarResizedEventHandler += this.OnSonarResized;
       _pane.usrScopeSonarLeft.OnSonarResizedEventHandler += this.OnSonarResized;
       // trace/eception events.
-      ((BottomScope)_pane.usrScopeA).OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeA_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeALeft).OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeALeft_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonar).OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeSonar_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonarLeft).OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeSonarLeft_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeA).OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeA_OnTraceMessageEventHandler);
-      ((BottomScope)_pane.usrScopeALeft).OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeALeft_OnTraceMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonar).OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeSonar_OnTraceMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonarLeft).OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeSonarLeft_OnTraceMessageEventHandler);
+      _pane.usrScopeA.OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeA_OnExceptionMessageEventHandler);
+      _pane.usrScopeALeft.OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeALeft_OnExceptionMessageEventHandler);
+      _pane.usrScopeSonar.OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeSonar_OnExceptionMessageEventHandler);
+      _pane.usrScopeSonarLeft.OnExceptionMessageEventHandler += new BottomScope.ExceptionMessageDelegate(usrScopeSonarLeft_OnExceptionMessageEventHandler);
+      _pane.usrScopeA.OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeA_OnTraceMessageEventHandler);
+      _pane.usrScopeALeft.OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeALeft_OnTraceMessageEventHandler);
+      _pane.usrScopeSonar.OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeSonar_OnTraceMessageEventHandler);
+      _pane.usrScopeSonarLeft.OnTraceMessageEventHandler += new BottomScope.TraceMessageDelegate(usrScopeSonarLeft_OnTraceMessageEventHandler);
       // global event.
       myEventMediatorListener.OnSystemLanguageChangedEventHandler += OnSystemLanguageChanged;
       myEventMediatorListener.OnDepthUnitsChangedEventHandler += OnDepthUnitsChanged;
@@ -297,35 +297,35 @@ namespace Torrimex.Navsuite.Applications.Sounder
       _pane.OnDeviceRangeChangedEventHandler -= this.OnDeviceRangeChanged;
 
       // usrScopeSonar events
-      ((BottomScope)_pane.usrScopeSonar).OnGainChangedEventHandler -= this.OnAutoGain;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnGainChangedEventHandler -= this.OnAutoGainLeft;
-      ((BottomScope)_pane.usrScopeSonar).OnThresholdChangedEventHandler -= this.OnAutoThreshold;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnThresholdChangedEventHandler -= this.OnAutoThresholdLeft;
+      _pane.usrScopeSonar.OnGainChangedEventHandler -= this.OnAutoGain;
+      _pane.usrScopeSonarLeft.OnGainChangedEventHandler -= this.OnAutoGainLeft;
+      _pane.usrScopeSonar.OnThresholdChangedEventHandler -= this.OnAutoThreshold;
+      _pane.usrScopeSonarLeft.OnThresholdChangedEventHandler -= this.OnAutoThresholdLeft;
       // drag events
-      ((BottomScope)_pane.usrScopeA).OnDepthNewEventHandler -= this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeALeft).OnDepthNewEventHandler -= this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeSonar).OnDepthNewEventHandler -= this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnDepthNewEventHandler -= this.OnDepthNew;
-      ((BottomScope)_pane.usrScopeA).OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
-      ((BottomScope)_pane.usrScopeALeft).OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
-      ((BottomScope)_pane.usrScopeSonar).OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
+      _pane.usrScopeA.OnDepthNewEventHandler -= this.OnDepthNew;
+      _pane.usrScopeALeft.OnDepthNewEventHandler -= this.OnDepthNew;
+      _pane.usrScopeSonar.OnDepthNewEventHandler -= this.OnDepthNew;
+      _pane.usrScopeSonarLeft.OnDepthNewEventHandler -= this.OnDepthNew;
+      _pane.usrScopeA.OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
+      _pane.usrScopeALeft.OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
+      _pane.usrScopeSonar.OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
+      _pane.usrScopeSonarLeft.OnDepthLineMovedEventHandler -= this.OnDepthLineMoved;
       // mouse events
-      ((BottomScope)_pane.usrScopeA).OnMouseMovedEventHandler -= this.OnMouseMoved;
-      ((BottomScope)_pane.usrScopeALeft).OnMouseMovedEventHandler -= this.OnMouseMovedLeft;
-      ((BottomScope)_pane.usrScopeSonar).OnMouseMovedEventHandler -= this.OnMouseMoved;
-      ((BottomScope)_pane.usrScopeSonarLeft).OnMouseMovedEventHandler -= this.OnMouseMovedLeft;
+      _pane.usrScopeA.OnMouseMovedEventHandler -= this.OnMouseMoved;
+      _pane.usrScopeALeft.OnMouseMovedEventHandler -= this.OnMouseMovedLeft;
+      _pane.usrScopeSonar.OnMouseMovedEventHandler -= this.OnMouseMoved;
+      _pane.usrScopeSonarLeft.OnMouseMovedEventHandler -= this.OnMouseMovedLeft;
       _pane.usrScopeSonar.OnSonarResizedEventHandler -= this.OnSonarResized;
       _pane.usrScopeSonarLeft.OnSonarResizedEventHandler -= this.OnSonarResized;
       // trace/eception events.
-      ((BottomScope)_pane.usrScopeA).OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeA_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeALeft).OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeALeft_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonar).OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeSonar_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonarLeft).OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeSonarLeft_OnExceptionMessageEventHandler);
-      ((BottomScope)_pane.usrScopeA).OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeA_OnTraceMessageEventHandler);
-      ((BottomScope)_pane.usrScopeALeft).OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeALeft_OnTraceMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonar).OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeSonar_OnTraceMessageEventHandler);
-      ((BottomScope)_pane.usrScopeSonarLeft).OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeSonarLeft_OnTraceMessageEventHandler);
+      _pane.usrScopeA.OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeA_OnExceptionMessageEventHandler);
+      _pane.usrScopeALeft.OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeALeft_OnExceptionMessageEventHandler);
+      _pane.usrScopeSonar.OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeSonar_OnExceptionMessageEventHandler);
+      _pane.usrScopeSonarLeft.OnExceptionMessageEventHandler -= new BottomScope.ExceptionMessageDelegate(usrScopeSonarLeft_OnExceptionMessageEventHandler);
+      _pane.usrScopeA.OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeA_OnTraceMessageEventHandler);
+      _pane.usrScopeALeft.OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeALeft_OnTraceMessageEventHandler);
+      _pane.usrScopeSonar.OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeSonar_OnTraceMessageEventHandler);
+      _pane.usrScopeSonarLeft.OnTraceMessageEventHandler -= new BottomScope.TraceMessageDelegate(usrScopeSonarLeft_OnTraceMessageEventHandler);
       // global event.
       myEventMediatorListener.OnDepthUnitsChangedEventHandler -= OnDepthUnitsChanged;
       myEventMediatorListener.OnNoiseFilterChangedEventHandler -= OnNoiseFilterChanged;
@@ -362,7 +362,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       _pane.usrBarInfo.Units = myRangeSounder.RangeUnitsDisplay;
 
       // update the depth units on the controls that digsplay depths
-      ((BottomScope)_pane.usrScopeSonar).DepthUnits = myRangeSounder.RangeUnitsDisplay;
+      _pane.usrScopeSonar.DepthUnits = myRangeSounder.RangeUnitsDisplay;
 
       // selRangeAuto
       _pane.IsRangeAuto = (_app.GetStringProperty("selRangeAuto") == OnOffOptions.On.ToString()) ? true : false;
@@ -370,9 +370,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
       myIsAutoRange = _pane.IsRangeAuto;
       
       // depthline Y
-      ((BottomScope)_pane.usrScopeA).DepthLineY = liDepthLineY;
-      ((BottomScope)_pane.usrScopeSonar).DepthLineY = liDepthLineY;
-      ((BottomScope)_pane.usrScopeSonar).Range = _pane.usrRange.Range;
+      _pane.usrScopeA.DepthLineY = liDepthLineY;
+      _pane.usrScopeSonar.DepthLineY = liDepthLineY;
+      _pane.usrScopeSonar.Range = _pane.usrRange.Range;
 
       // color palette
       string lrColorPalette = _app.GetStringProperty("ColorPalette");
@@ -407,10 +407,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
       string lrDepthLine = _app.GetStringProperty("selDepthLine") == "" ? "Off" : _app.GetStringProperty("selDepthLine");
       bool depthLineVisible = (lrDepthLine == "On") ? true : false;
 
-      ((BottomScope)_pane.usrScopeA).ShowDepthLine = depthLineVisible;
-      ((BottomScope)_pane.usrScopeALeft).ShowDepthLine = depthLineVisible;
-      ((BottomScope)_pane.usrScopeSonar).ShowDepthLine = depthLineVisible;
-      ((BottomScope)_pane.usrScopeSonarLeft).ShowDepthLine = depthLineVisible;
+      _pane.usrScopeA.ShowDepthLine = depthLineVisible;
+      _pane.usrScopeALeft.ShowDepthLine = depthLineVisible;
+      _pane.usrScopeSonar.ShowDepthLine = depthLineVisible;
+      _pane.usrScopeSonarLeft.ShowDepthLine = depthLineVisible;
 
       // ZoomRange
       string lrZoomRange = _app.GetStringProperty("rangeZoom");
@@ -451,18 +451,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       // no data
       string lrNoData  = LT.Get("No Sounder Data");
-      ((BottomScope)_pane.usrScopeA).MessageNoData = lrNoData;
-      ((BottomScope)_pane.usrScopeALeft).MessageNoData = lrNoData;
-      ((BottomScope)_pane.usrScopeSonar).MessageNoData = lrNoData;
-      ((BottomScope)_pane.usrScopeSonarLeft).MessageNoData = lrNoData;
+      _pane.usrScopeA.MessageNoData = lrNoData;
+      _pane.usrScopeALeft.MessageNoData = lrNoData;
+      _pane.usrScopeSonar.MessageNoData = lrNoData;
+      _pane.usrScopeSonarLeft.MessageNoData = lrNoData;
 
       // send the paused text to usrScopeSonar for drawing.
       string messagePaused = LT.Get("Paused");
       _pane.usrScopeSonar.MessagePaused = messagePaused;
       _pane.usrScopeSonarLeft.MessagePaused = messagePaused;
 
-      ((BottomScope)_pane.usrScopeA).DepthValue = A_SCOPE_DUMMY_DEPTH;
-      ((BottomScope)_pane.usrScopeALeft).DepthValue = A_SCOPE_DUMMY_DEPTH;
+      _pane.usrScopeA.DepthValue = A_SCOPE_DUMMY_DEPTH;
+      _pane.usrScopeALeft.DepthValue = A_SCOPE_DUMMY_DEPTH;
     }
 
     public override void HookUpEvents()
@@ -601,7 +601,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         // change the units display on the range bar.
         _pane.usrBarInfo.Units = prRangeSounder.RangeUnitsDisplay;
         // NULL figure will be drawn when depth = 0
-        ((BottomScope)_pane.usrScopeSonar).DepthUnits = myRangeSounder.RangeUnitsDisplay;
+        _pane.usrScopeSonar.DepthUnits = myRangeSounder.RangeUnitsDisplay;
       }
 
       // are we syncronizing the range zoom?
@@ -628,12 +628,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
       }
 
       // update the sonar and back buffer scopes with the new settings
-      ((BottomScope)_pane.usrScopeSonar).Range = liNewRange;
+      _pane.usrScopeSonar.Range = liNewRange;
       _pane._doRedrawBackBuffer = true;
 
       if (myDisplayMode == DisplayModeOptions.SplitScreen)
       {
-        ((BottomScope)_pane.usrScopeSonarLeft).Range = liNewRange;
+        _pane.usrScopeSonarLeft.Range = liNewRange;
         _pane._doRedrawBackBufferLeft = true;
       }
 
@@ -730,7 +730,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         UpdateZoomScale(myZoomRange, myZoomShift);
 
         _pane.usrScopeSonarLeft.OffsetZoom = liOverscanOffset;
-        ((BottomScope)_pane.usrScopeSonarLeft).SetSurfacesToBackgroundColor();        
+        _pane.usrScopeSonarLeft.SetSurfacesToBackgroundColor();        
       }
     }
 
@@ -747,19 +747,19 @@ namespace Torrimex.Navsuite.Applications.Sounder
           liLocationY -= DEPTH_LINE_WIDTH;      
 
       // for standard, work out the depth line for both scopes.
-      ((BottomScope)_pane.usrScopeA).DepthLineY = liLocationY;
-      ((BottomScope)_pane.usrScopeSonar).DepthLineY = liLocationY;
-      ((BottomScope)_pane.usrScopeA).DrawDepthLineMouse(liLocationY);
-      ((BottomScope)_pane.usrScopeSonar).DrawDepthLineMouse(liLocationY);
+      _pane.usrScopeA.DepthLineY = liLocationY;
+      _pane.usrScopeSonar.DepthLineY = liLocationY;
+      _pane.usrScopeA.DrawDepthLineMouse(liLocationY);
+      _pane.usrScopeSonar.DrawDepthLineMouse(liLocationY);
      
       int splitscreenofset;
       // for split screen, the right hand scopes get the Y offsets as normal, the left hand scopes get the Y offset for the bottom depth.
       if (myDisplayMode == DisplayModeOptions.SplitScreen)
       {
-        ((BottomScope)_pane.usrScopeALeft).DepthLineY = liLocationY;
-        ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = liLocationY;
-        ((BottomScope)_pane.usrScopeALeft).DrawDepthLineMouse(liLocationY);
-        ((BottomScope)_pane.usrScopeSonarLeft).DrawDepthLineMouse(liLocationY);
+        _pane.usrScopeALeft.DepthLineY = liLocationY;
+        _pane.usrScopeSonarLeft.DepthLineY = liLocationY;
+        _pane.usrScopeALeft.DrawDepthLineMouse(liLocationY);
+        _pane.usrScopeSonarLeft.DrawDepthLineMouse(liLocationY);
       }
       else
       {
@@ -774,8 +774,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
           splitscreenofset = (int)Math.Round(_pane.usrScopeA.Height * BOTTOM_LOCK_RENDER_OFFSET);
         }
 
-        ((BottomScope)_pane.usrScopeALeft).DepthLineY = splitscreenofset;
-        ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = splitscreenofset;
+        _pane.usrScopeALeft.DepthLineY = splitscreenofset;
+        _pane.usrScopeSonarLeft.DepthLineY = splitscreenofset;
       }
     }
 
@@ -1224,12 +1224,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
         // panel height changes. e.g. 50% of 480 gives row 240.
         itemp = lrValue == "" ? 50.0 : Convert.ToDouble(_app.GetStringProperty("DepthLineYRatio"));
         liTouchState = (int)(itemp / 100.0 * control.Height);
-        ((BottomScope)_pane.usrScopeA).DepthLineY = liTouchState;
-        ((BottomScope)_pane.usrScopeSonar).DepthLineY = liTouchState;
+        _pane.usrScopeA.DepthLineY = liTouchState;
+        _pane.usrScopeSonar.DepthLineY = liTouchState;
 
         if (myDisplayMode == DisplayModeOptions.Standard)
         {
-          ((System.Windows.Forms.Control)_pane.pnlScopesRight).Width = ((System.Windows.Forms.Control)_pane.pnlScopesRight).Parent.Width;
+          _pane.pnlScopesRight.Width = _pane.pnlScopesRight.Parent.Width;
           if (_app.GetStringProperty("splScopesRight") == "")
           {
             liLeftPosition = DEFAULT_LEFT_PERCENTAGE;
@@ -1238,27 +1238,27 @@ namespace Torrimex.Navsuite.Applications.Sounder
           {
             liLeftPosition = Convert.ToInt32(_app.GetStringProperty("splScopesRight"));
           }
-          ((System.Windows.Forms.Control)_pane.pnlScopeA).Width = CalculateAScopeWidth(((System.Windows.Forms.Control)_pane.pnlScopesRight).Width, liLeftPosition);
+          _pane.pnlScopeA.Width = CalculateAScopeWidth(_pane.pnlScopesRight.Width, liLeftPosition);
         }
         else
         {
           SetSplitScreen(false);
           if (myDisplayMode == DisplayModeOptions.SplitScreen)
           {
-            ((BottomScope)_pane.usrScopeALeft).DepthLineY = liTouchState;
-            ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = liTouchState;
+            _pane.usrScopeALeft.DepthLineY = liTouchState;
+            _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
           }
           else if (myDisplayMode == DisplayModeOptions.SonarZoom)
           {
             liTouchState = (int)(control.Height / 2.0);
-            ((BottomScope)_pane.usrScopeALeft).DepthLineY = liTouchState;
-            ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = liTouchState;
+            _pane.usrScopeALeft.DepthLineY = liTouchState;
+            _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
           }
           else
           {
             liTouchState = (int)(control.Height * BOTTOM_LOCK_RENDER_OFFSET);
-            ((BottomScope)_pane.usrScopeALeft).DepthLineY = liTouchState;
-            ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = liTouchState;
+            _pane.usrScopeALeft.DepthLineY = liTouchState;
+            _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
           }
         }
 
@@ -1314,8 +1314,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         liLeftPosition = Convert.ToInt32(_app.GetStringProperty("splScopesRight"));
       }
-      int liScopeWidth = CalculateAScopeWidth(((System.Windows.Forms.Control)_pane.pnlScopesRight).Width, liLeftPosition);
-      ((System.Windows.Forms.Control)_pane.pnlScopeA).Width = liScopeWidth;
+      int liScopeWidth = CalculateAScopeWidth(_pane.pnlScopesRight.Width, liLeftPosition);
+      _pane.pnlScopeA.Width = liScopeWidth;
 
       if (_app.GetStringProperty("splScopesLeft") == "")
       {
@@ -1326,8 +1326,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
         liLeftPosition = Convert.ToInt32(_app.GetStringProperty("splScopesLeft"));
       }
 
-      liScopeWidth = CalculateAScopeWidth(((System.Windows.Forms.Control)_pane.pnlScopesLeft).Width, liLeftPosition);
-      ((System.Windows.Forms.Control)_pane.pnlScopeALeft).Width = liScopeWidth;
+      liScopeWidth = CalculateAScopeWidth(_pane.pnlScopesLeft.Width, liLeftPosition);
+      _pane.pnlScopeALeft.Width = liScopeWidth;
 
       SynchronizeAScopes();
 
@@ -1356,8 +1356,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
         liLeftPosition = Convert.ToInt32(_app.GetStringProperty("splScopesRight"));
       }
 
-      int liScopeWidth = CalculateAScopeWidth(((System.Windows.Forms.Control)_pane.pnlScopesRight).Width, liLeftPosition);
-      ((System.Windows.Forms.Control)_pane.pnlScopeA).Width = liScopeWidth;
+      int liScopeWidth = CalculateAScopeWidth(_pane.pnlScopesRight.Width, liLeftPosition);
+      _pane.pnlScopeA.Width = liScopeWidth;
 
       if (_app.GetStringProperty("splScopesLeft") == "")
       {
@@ -1368,8 +1368,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
         liLeftPosition = Convert.ToInt32(_app.GetStringProperty("splScopesLeft"));
       }
 
-      liScopeWidth = CalculateAScopeWidth(((System.Windows.Forms.Control)_pane.pnlScopesLeft).Width, liLeftPosition);
-      ((System.Windows.Forms.Control)_pane.pnlScopeALeft).Width = liScopeWidth;    
+      liScopeWidth = CalculateAScopeWidth(_pane.pnlScopesLeft.Width, liLeftPosition);
+      _pane.pnlScopeALeft.Width = liScopeWidth;    
 
       SynchronizeAScopes();
 
@@ -1681,10 +1681,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
         }
 
         // depth displays
-        ((BottomScope)_pane.usrScopeA).IsModeNoData = true;
-        ((BottomScope)_pane.usrScopeALeft).IsModeNoData = true;
-        ((BottomScope)_pane.usrScopeSonar).IsModeNoData = true;
-        ((BottomScope)_pane.usrScopeSonarLeft).IsModeNoData = true;
+        _pane.usrScopeA.IsModeNoData = true;
+        _pane.usrScopeALeft.IsModeNoData = true;
+        _pane.usrScopeSonar.IsModeNoData = true;
+        _pane.usrScopeSonarLeft.IsModeNoData = true;
 
         // Is this a pause message ?
         MultiButton mybtnScrollSpeed = mysoftKeyMenu.GetButton("SettingsPanel", "btnScrollSpeed");
@@ -1693,14 +1693,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
         if (mybtnScrollSpeed.CurrentSelectedChildIndex != 5)
         {
             // display continuous NoDataMessage
-            ((BottomScope)_pane.usrScopeA).DrawNoDataIndication();
-            ((BottomScope)_pane.usrScopeALeft).DrawNoDataIndication();
-            ((BottomScope)_pane.usrScopeSonar).DrawNoDataIndication();
-            ((BottomScope)_pane.usrScopeSonarLeft).DrawNoDataIndication();
+            _pane.usrScopeA.DrawNoDataIndication();
+            _pane.usrScopeALeft.DrawNoDataIndication();
+            _pane.usrScopeSonar.DrawNoDataIndication();
+            _pane.usrScopeSonarLeft.DrawNoDataIndication();
         }
         else
         {
-            ((BottomScope)_pane.usrScopeSonar).DepthValue = DEPTH_VALUE_NO_DEPTH;
+            _pane.usrScopeSonar.DepthValue = DEPTH_VALUE_NO_DEPTH;
             _pane.usrScopeSonar.UpdateScopePaused();
         }
 
@@ -1723,10 +1723,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
       else
       {
         // sets the A-scope view.
-        ((BottomScope)_pane.usrScopeA).IsModeNoData = false;
-        ((BottomScope)_pane.usrScopeALeft).IsModeNoData = false;
-        ((BottomScope)_pane.usrScopeSonar).IsModeNoData = false;
-        ((BottomScope)_pane.usrScopeSonarLeft).IsModeNoData = false;
+        _pane.usrScopeA.IsModeNoData = false;
+        _pane.usrScopeALeft.IsModeNoData = false;
+        _pane.usrScopeSonar.IsModeNoData = false;
+        _pane.usrScopeSonarLeft.IsModeNoData = false;
       }
     }
 
@@ -2159,57 +2159,51 @@ namespace Torrimex.Navsuite.Applications.Sounder
       switch (myFrequency)
       {
         case FrequencyOptions.KHz200:
-          // BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeA).GainNoChangeEvent = myGain200;
-          ((BottomScope)_pane.usrScopeA).Threshold = myThreshold200;
+          _pane.usrScopeA.GainNoChangeEvent = myGain200;
+          _pane.usrScopeA.Threshold = myThreshold200;
 
-          ((BottomScope)_pane.usrScopeSonar).GainNoChangeEvent = myGain200;
-          ((BottomScope)_pane.usrScopeSonar).Threshold = myThreshold200;
+          _pane.usrScopeSonar.GainNoChangeEvent = myGain200;
+          _pane.usrScopeSonar.Threshold = myThreshold200;
 
-          ((BottomScope)_pane.usrScopeALeft).GainNoChangeEvent = myGain200;
-          ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold200;
+          _pane.usrScopeALeft.GainNoChangeEvent = myGain200;
+          _pane.usrScopeALeft.Threshold = myThreshold200;
 
-          ((BottomScope)_pane.usrScopeSonarLeft).GainNoChangeEvent = myGain200;
-          ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold200;
-          ((BottomScope)_pane.usrScopeALeft).IsMixedFrequency = false;
-          ((BottomScope)_pane.usrScopeSonarLeft).IsMixedFrequency = false;
-          // END BOTTOMSCOPE
+          _pane.usrScopeSonarLeft.GainNoChangeEvent = myGain200;
+          _pane.usrScopeSonarLeft.Threshold = myThreshold200;
+          _pane.usrScopeALeft.IsMixedFrequency = false;
+          _pane.usrScopeSonarLeft.IsMixedFrequency = false;
           break;
 
         case FrequencyOptions.KHz50:
-          // BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeA).GainNoChangeEvent = myGain50;
-          ((BottomScope)_pane.usrScopeA).Threshold = myThreshold50;
+          _pane.usrScopeA.GainNoChangeEvent = myGain50;
+          _pane.usrScopeA.Threshold = myThreshold50;
 
-          ((BottomScope)_pane.usrScopeSonar).GainNoChangeEvent = myGain50;
-          ((BottomScope)_pane.usrScopeSonar).Threshold = myThreshold50;
+          _pane.usrScopeSonar.GainNoChangeEvent = myGain50;
+          _pane.usrScopeSonar.Threshold = myThreshold50;
 
-          ((BottomScope)_pane.usrScopeALeft).GainNoChangeEvent = myGain50;
-          ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold50;
+          _pane.usrScopeALeft.GainNoChangeEvent = myGain50;
+          _pane.usrScopeALeft.Threshold = myThreshold50;
 
-          ((BottomScope)_pane.usrScopeSonarLeft).GainNoChangeEvent = myGain50;
-          ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold50;
-          ((BottomScope)_pane.usrScopeALeft).IsMixedFrequency = false;
-          ((BottomScope)_pane.usrScopeSonarLeft).IsMixedFrequency = false;
-          // END BOTTOMSCOPE
+          _pane.usrScopeSonarLeft.GainNoChangeEvent = myGain50;
+          _pane.usrScopeSonarLeft.Threshold = myThreshold50;
+          _pane.usrScopeALeft.IsMixedFrequency = false;
+          _pane.usrScopeSonarLeft.IsMixedFrequency = false;
           break;
 
         case FrequencyOptions.Mixed:
-          // BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeA).GainNoChangeEvent = myGainMixed;
-          ((BottomScope)_pane.usrScopeA).Threshold = myThresholdMixed;
+          _pane.usrScopeA.GainNoChangeEvent = myGainMixed;
+          _pane.usrScopeA.Threshold = myThresholdMixed;
 
-          ((BottomScope)_pane.usrScopeSonar).GainNoChangeEvent = myGainMixed;
-          ((BottomScope)_pane.usrScopeSonar).Threshold = myThresholdMixed;
+          _pane.usrScopeSonar.GainNoChangeEvent = myGainMixed;
+          _pane.usrScopeSonar.Threshold = myThresholdMixed;
 
-          ((BottomScope)_pane.usrScopeALeft).GainNoChangeEvent = myGainMixed;
-          ((BottomScope)_pane.usrScopeALeft).Threshold = myThresholdMixed;
+          _pane.usrScopeALeft.GainNoChangeEvent = myGainMixed;
+          _pane.usrScopeALeft.Threshold = myThresholdMixed;
 
-          ((BottomScope)_pane.usrScopeSonarLeft).GainNoChangeEvent = myGainMixed;
-          ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThresholdMixed;
-          ((BottomScope)_pane.usrScopeALeft).IsMixedFrequency = true;
-          ((BottomScope)_pane.usrScopeSonarLeft).IsMixedFrequency = true;
-          // END BOTTOMSCOPE
+          _pane.usrScopeSonarLeft.GainNoChangeEvent = myGainMixed;
+          _pane.usrScopeSonarLeft.Threshold = myThresholdMixed;
+          _pane.usrScopeALeft.IsMixedFrequency = true;
+          _pane.usrScopeSonarLeft.IsMixedFrequency = true;
           break;
       }
       BagIt("selFrequency", value);
@@ -2528,29 +2522,25 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void SetAutoGainOff()
     {
-      // BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeA).IsAutoCruising = false;
-      ((BottomScope)_pane.usrScopeA).IsAutoFishing = false;
+      _pane.usrScopeA.IsAutoCruising = false;
+      _pane.usrScopeA.IsAutoFishing = false;
 
-      ((BottomScope)_pane.usrScopeALeft).IsAutoCruising = false;
-      ((BottomScope)_pane.usrScopeALeft).IsAutoFishing = false;
+      _pane.usrScopeALeft.IsAutoCruising = false;
+      _pane.usrScopeALeft.IsAutoFishing = false;
 
-      ((BottomScope)_pane.usrScopeSonar).IsAutoCruising = false;
-      ((BottomScope)_pane.usrScopeSonar).IsAutoFishing = false;
+      _pane.usrScopeSonar.IsAutoCruising = false;
+      _pane.usrScopeSonar.IsAutoFishing = false;
 
-      ((BottomScope)_pane.usrScopeSonarLeft).IsAutoCruising = false;
-      ((BottomScope)_pane.usrScopeSonarLeft).IsAutoFishing = false;
-      // END BOTTOMSCOPE
+      _pane.usrScopeSonarLeft.IsAutoCruising = false;
+      _pane.usrScopeSonarLeft.IsAutoFishing = false;
     }
 
     private void SetAutoGainCruisingOn()
     {
-      // BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeA).IsAutoCruising = true;
-      ((BottomScope)_pane.usrScopeALeft).IsAutoCruising = true;
-      ((BottomScope)_pane.usrScopeSonar).IsAutoCruising = true;
-      ((BottomScope)_pane.usrScopeSonarLeft).IsAutoCruising = true;
-      // END BOTTOMSCOPE
+      _pane.usrScopeA.IsAutoCruising = true;
+      _pane.usrScopeALeft.IsAutoCruising = true;
+      _pane.usrScopeSonar.IsAutoCruising = true;
+      _pane.usrScopeSonarLeft.IsAutoCruising = true;
       UpdateGain200View();
       UpdateGain50View();
       UpdateGainMixedView();
@@ -2558,12 +2548,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void SetAutoGainFishingOn()
     {
-      // BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeA).IsAutoFishing = true;
-      ((BottomScope)_pane.usrScopeALeft).IsAutoFishing = true;
-      ((BottomScope)_pane.usrScopeSonar).IsAutoFishing = true;
-      ((BottomScope)_pane.usrScopeSonarLeft).IsAutoFishing = true;
-      // END BOTTOMSCOPE
+      _pane.usrScopeA.IsAutoFishing = true;
+      _pane.usrScopeALeft.IsAutoFishing = true;
+      _pane.usrScopeSonar.IsAutoFishing = true;
+      _pane.usrScopeSonarLeft.IsAutoFishing = true;
 
       UpdateGain200View();
       UpdateGain50View();
@@ -3215,12 +3203,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         myDepthLineHasNeverBeenDisplayed = false;
         int liTouchState = (int)(_pane.usrScopeSonar.Height / 2.0);
-        ((BottomScope)_pane.usrScopeA).DepthLineY = liTouchState;
-        ((BottomScope)_pane.usrScopeSonar).DepthLineY = liTouchState;
+        _pane.usrScopeA.DepthLineY = liTouchState;
+        _pane.usrScopeSonar.DepthLineY = liTouchState;
         if (myDisplayMode == DisplayModeOptions.SplitScreen)
         {
-          ((BottomScope)_pane.usrScopeALeft).DepthLineY = liTouchState;
-          ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = liTouchState;
+          _pane.usrScopeALeft.DepthLineY = liTouchState;
+          _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
         }
 
         BagIt("DepthLineY", liTouchState.ToString());
@@ -3234,14 +3222,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
     {
       if (myMoveDepthLinePreserve == GUI_CONTROL_NULL)
       {
-        myMoveDepthLinePreserve = ((BottomScope)_pane.usrScopeSonar).DepthLineY + DEPTH_LINE_WIDTH;
+        myMoveDepthLinePreserve = _pane.usrScopeSonar.DepthLineY + DEPTH_LINE_WIDTH;
       }
 
       // One step moves the line by a twentieth of the panel height, down for "DOWN" and up
       // otherwise.
       int moveToNewDepth = e.EventTemplate.DomainData.StartsWith("DOWN") ? 1:-1;
       int moveToNewDepthLineY = moveToNewDepth * (_pane.pnlScopesRight.Height / 20);
-      int newLocationY = ((BottomScope)_pane.usrScopeA).DepthLineY + DEPTH_LINE_WIDTH + moveToNewDepthLineY;
+      int newLocationY = _pane.usrScopeA.DepthLineY + DEPTH_LINE_WIDTH + moveToNewDepthLineY;
 
       BottomScope.DepthLineMovedEventArgs args = new BottomScope.DepthLineMovedEventArgs(newLocationY);
 
@@ -3764,19 +3752,19 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         // left scope
         if (myDisplayMode == DisplayModeOptions.SplitScreen)
-        {// BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeALeft).Gain = myGain50;
-          ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGain50;// END BOTTOMSCOPE
+        {
+          _pane.usrScopeALeft.Gain = myGain50;
+          _pane.usrScopeSonarLeft.Gain = myGain50;
         }
         else
         {
           // right scope
           if (myFrequency == FrequencyOptions.KHz50)
-          {// BEGIN BOTTOMSCOPE
-            ((BottomScope)_pane.usrScopeSonar).Gain = myGain50;
-            ((BottomScope)_pane.usrScopeA).Gain = myGain50;
-            ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGain50;
-            ((BottomScope)_pane.usrScopeALeft).Gain = myGain50;// END BOTTOMSCOPE
+          {
+            _pane.usrScopeSonar.Gain = myGain50;
+            _pane.usrScopeA.Gain = myGain50;
+            _pane.usrScopeSonarLeft.Gain = myGain50;
+            _pane.usrScopeALeft.Gain = myGain50;
           }
         }       
       }
@@ -3789,15 +3777,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
         // In split screen the right scopes always show 200 kHz, so 200 kHz gain goes to them
         // whatever frequency is selected.
         if (myFrequency == FrequencyOptions.KHz200 || myDisplayMode == DisplayModeOptions.SplitScreen)
-        {// BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeSonar).Gain = myGain200;
-          ((BottomScope)_pane.usrScopeA).Gain = myGain200;
+        {
+          _pane.usrScopeSonar.Gain = myGain200;
+          _pane.usrScopeA.Gain = myGain200;
 
           if (myDisplayMode != DisplayModeOptions.SplitScreen && myDisplayMode != DisplayModeOptions.Standard)
           {
-            ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGain200;
-            ((BottomScope)_pane.usrScopeALeft).Gain = myGain200;
-          }// END BOTTOMSCOPE
+            _pane.usrScopeSonarLeft.Gain = myGain200;
+            _pane.usrScopeALeft.Gain = myGain200;
+          }
         }
       }
     }
@@ -3807,15 +3795,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
       lock (_pane)
       {
         if (myFrequency == FrequencyOptions.Mixed)
-        { // BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeSonar).Gain = myGainMixed;
-          ((BottomScope)_pane.usrScopeA).Gain = myGainMixed;
+        {
+          _pane.usrScopeSonar.Gain = myGainMixed;
+          _pane.usrScopeA.Gain = myGainMixed;
 
           if (myDisplayMode != DisplayModeOptions.SplitScreen)
           {
-            ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGainMixed;
-            ((BottomScope)_pane.usrScopeALeft).Gain = myGainMixed;
-          }// END BOTTOMSCOPE
+            _pane.usrScopeSonarLeft.Gain = myGainMixed;
+            _pane.usrScopeALeft.Gain = myGainMixed;
+          }
         }
       }
     }
@@ -3825,18 +3813,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
       lock (_pane)
       {
         if (myDisplayMode == DisplayModeOptions.SplitScreen) // left scope
-        {// BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold50;
-          ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold50;// END BOTTOMSCOPE
+        {
+          _pane.usrScopeALeft.Threshold = myThreshold50;
+          _pane.usrScopeSonarLeft.Threshold = myThreshold50;
         }
         else // right scope
         {
           if (myFrequency == FrequencyOptions.KHz50)
-          {// BEGIN BOTTOMSCOPE
-            ((BottomScope)_pane.usrScopeA).Threshold = myThreshold50;
-            ((BottomScope)_pane.usrScopeSonar).Threshold = myThreshold50;
-            ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold50;
-            ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold50;// END BOTTOMSCOPE
+          {
+            _pane.usrScopeA.Threshold = myThreshold50;
+            _pane.usrScopeSonar.Threshold = myThreshold50;
+            _pane.usrScopeALeft.Threshold = myThreshold50;
+            _pane.usrScopeSonarLeft.Threshold = myThreshold50;
           }
         }
       }
@@ -3847,16 +3835,16 @@ namespace Torrimex.Navsuite.Applications.Sounder
       lock (_pane)
       {
         if (myFrequency != FrequencyOptions.KHz50)
-        {// BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeA).Threshold = myThreshold200;
-          ((BottomScope)_pane.usrScopeSonar).Threshold = myThreshold200;
+        {
+          _pane.usrScopeA.Threshold = myThreshold200;
+          _pane.usrScopeSonar.Threshold = myThreshold200;
 
           if (myDisplayMode != DisplayModeOptions.SplitScreen)
           {
-            ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold200;
-            ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold200;
+            _pane.usrScopeALeft.Threshold = myThreshold200;
+            _pane.usrScopeSonarLeft.Threshold = myThreshold200;
           }
-        }// END BOTTOMSCOPE
+        }
       }
     }
 
@@ -3865,65 +3853,65 @@ namespace Torrimex.Navsuite.Applications.Sounder
       lock (_pane)
       {
         if (myFrequency == FrequencyOptions.Mixed)
-        {// BEGIN BOTTOMSCOPE
-          ((BottomScope)_pane.usrScopeA).Threshold = myThresholdMixed;
-          ((BottomScope)_pane.usrScopeSonar).Threshold = myThresholdMixed;
+        {
+          _pane.usrScopeA.Threshold = myThresholdMixed;
+          _pane.usrScopeSonar.Threshold = myThresholdMixed;
 
           if (myDisplayMode != DisplayModeOptions.SplitScreen)
           {
-            ((BottomScope)_pane.usrScopeALeft).Threshold = myThresholdMixed;
-            ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThresholdMixed;
-          }// END BOTTOMSCOPE
+            _pane.usrScopeALeft.Threshold = myThresholdMixed;
+            _pane.usrScopeSonarLeft.Threshold = myThresholdMixed;
+          }
         }
       }
     }
 
     private void UpdateGainThreshold50View()
-    {// BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeA).Gain = myGain50;
-      ((BottomScope)_pane.usrScopeA).Threshold = myThreshold50;
-      ((BottomScope)_pane.usrScopeSonar).Gain = myGain50;
-      ((BottomScope)_pane.usrScopeSonar).Threshold = myThreshold50;// END BOTTOMSCOPE
+    {
+      _pane.usrScopeA.Gain = myGain50;
+      _pane.usrScopeA.Threshold = myThreshold50;
+      _pane.usrScopeSonar.Gain = myGain50;
+      _pane.usrScopeSonar.Threshold = myThreshold50;
     }
 
     private void UpdateGainThreshold200View()
-    {// BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeA).Gain = myGain200;
-      ((BottomScope)_pane.usrScopeA).Threshold = myThreshold200;
-      ((BottomScope)_pane.usrScopeSonar).Gain = myGain200;
-      ((BottomScope)_pane.usrScopeSonar).Threshold = myThreshold200;// END BOTTOMSCOPE
+    {
+      _pane.usrScopeA.Gain = myGain200;
+      _pane.usrScopeA.Threshold = myThreshold200;
+      _pane.usrScopeSonar.Gain = myGain200;
+      _pane.usrScopeSonar.Threshold = myThreshold200;
     }
 
     private void UpdateGainThresholdMixedView()
-    {// BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeA).Gain = myGainMixed;
-      ((BottomScope)_pane.usrScopeA).Threshold = myThresholdMixed;
-      ((BottomScope)_pane.usrScopeSonar).Gain = myGainMixed;
-      ((BottomScope)_pane.usrScopeSonar).Threshold = myThresholdMixed;// END BOTTOMSCOPE
+    {
+      _pane.usrScopeA.Gain = myGainMixed;
+      _pane.usrScopeA.Threshold = myThresholdMixed;
+      _pane.usrScopeSonar.Gain = myGainMixed;
+      _pane.usrScopeSonar.Threshold = myThresholdMixed;
     }
 
     private void UpdateGainThreshold50LeftView()
-    {// BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeALeft).Gain = myGain50;
-      ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold50;
-      ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGain50;
-      ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold50;// END BOTTOMSCOPE
+    {
+      _pane.usrScopeALeft.Gain = myGain50;
+      _pane.usrScopeALeft.Threshold = myThreshold50;
+      _pane.usrScopeSonarLeft.Gain = myGain50;
+      _pane.usrScopeSonarLeft.Threshold = myThreshold50;
     }
 
     private void UpdateGainThreshold200LeftView()
-    {// BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeALeft).Gain = myGain200;
-      ((BottomScope)_pane.usrScopeALeft).Threshold = myThreshold200;
-      ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGain200;
-      ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThreshold200;// END BOTTOMSCOPE
+    {
+      _pane.usrScopeALeft.Gain = myGain200;
+      _pane.usrScopeALeft.Threshold = myThreshold200;
+      _pane.usrScopeSonarLeft.Gain = myGain200;
+      _pane.usrScopeSonarLeft.Threshold = myThreshold200;
     }
 
     private void UpdateGainThresholdMixedLeftView()
-    {// BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeALeft).Gain = myGainMixed;
-      ((BottomScope)_pane.usrScopeALeft).Threshold = myThresholdMixed;
-      ((BottomScope)_pane.usrScopeSonarLeft).Gain = myGainMixed;
-      ((BottomScope)_pane.usrScopeSonarLeft).Threshold = myThresholdMixed;// END BOTTOMSCOPE
+    {
+      _pane.usrScopeALeft.Gain = myGainMixed;
+      _pane.usrScopeALeft.Threshold = myThresholdMixed;
+      _pane.usrScopeSonarLeft.Gain = myGainMixed;
+      _pane.usrScopeSonarLeft.Threshold = myThresholdMixed;
     }
 
     /// <summary>
@@ -3996,7 +3984,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         _pane.usrBarInfo.Units = myRangeSounder.RangeUnitsDisplay;
 
         // NULL figure will be drawn when depth = 0
-        ((BottomScope)_pane.usrScopeSonar).DepthUnits = myRangeSounder.RangeUnitsDisplay;
+        _pane.usrScopeSonar.DepthUnits = myRangeSounder.RangeUnitsDisplay;
       }
 
       // are we syncronizing the range zoom?
@@ -4011,8 +3999,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         case DisplayModeOptions.Standard:
           SetZoomState(false, false);
-          ((System.Windows.Forms.Control)_pane.pnlScopesRight).Width = ((System.Windows.Forms.Control)_pane.pnlScopes).Width;
-          ((BottomScope)_pane.usrScopeSonar).ShowZoomArea = false;
+          _pane.pnlScopesRight.Width = _pane.pnlScopes.Width;
+          _pane.usrScopeSonar.ShowZoomArea = false;
           _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnSplitRatio").State = ButtonState.Disabled;
           DoSounderUnsubscribeLeft();
           UpdateFrequencyView();
@@ -4031,7 +4019,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 mySubscriptionLeft.Offset = myZoomShift;
             }
             SetDepthLineZoomMode();
-            ((BottomScope)_pane.usrScopeSonar).ShowZoomArea = true;
+            _pane.usrScopeSonar.ShowZoomArea = true;
           }
           else
           {
@@ -4040,7 +4028,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             {
               mySubscriptionLeft.Offset = BOTTOM_LOCK_MODE;
             }
-            ((BottomScope)_pane.usrScopeSonar).ShowZoomArea = false;
+            _pane.usrScopeSonar.ShowZoomArea = false;
           }
 
           // SetSplitScreen is asked to recycle the subscriptions so the left one picks up the zoom
@@ -4057,8 +4045,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
             tmpint = (int)(_pane.pnlScopes.Height * BOTTOM_LOCK_RENDER_OFFSET);
           }
 
-          ((BottomScope)_pane.usrScopeALeft).DepthLineY = tmpint;
-          ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = tmpint;
+          _pane.usrScopeALeft.DepthLineY = tmpint;
+          _pane.usrScopeSonarLeft.DepthLineY = tmpint;
           _pane.usrScopeSonarLeft.OffsetZoom = myZoomShift;
           _pane.usrScopeSonarLeft.RangeZoom = myZoomRange;
             if (mySubscriptionLeft != null)
@@ -4069,20 +4057,20 @@ namespace Torrimex.Navsuite.Applications.Sounder
             }
 
           UpdateZoomScale(myZoomRange, myZoomShift);
-          ((BottomScope)_pane.usrScopeSonarLeft).ShowRange = true;
+          _pane.usrScopeSonarLeft.ShowRange = true;
 
-          ((BottomScope)_pane.usrScopeSonarLeft).SetSurfacesToBackgroundColor();
+          _pane.usrScopeSonarLeft.SetSurfacesToBackgroundColor();
           break;
         case DisplayModeOptions.SplitScreen:
           _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnSplitRatio").State = ButtonState.Enabled;
-          ((BottomScope)_pane.usrScopeSonarLeft).ShowRange = false;
-          ((BottomScope)_pane.usrScopeSonar).ShowZoomArea = false;
+          _pane.usrScopeSonarLeft.ShowRange = false;
+          _pane.usrScopeSonar.ShowZoomArea = false;
           SetZoomState(false, false);
           SetSplitScreen(true);
 
           tmpint = _app.GetStringProperty("DepthLineY") == "" ? 0 : Convert.ToInt32(_app.GetStringProperty("DepthLineY"));
-          ((BottomScope)_pane.usrScopeALeft).DepthLineY = tmpint;
-          ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = tmpint;
+          _pane.usrScopeALeft.DepthLineY = tmpint;
+          _pane.usrScopeSonarLeft.DepthLineY = tmpint;
 
           // Split screen always runs 200 kHz on the right and 50 kHz on the left with no offset,
           // whatever frequency is selected.
@@ -4146,7 +4134,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         mySubscriptionLeft.UpdateSubscription();
 
         _pane.usrScopeSonarLeft.RangeZoom = myZoomRange;
-        ((BottomScope)_pane.usrScopeSonarLeft).SetSurfacesToBackgroundColor();
+        _pane.usrScopeSonarLeft.SetSurfacesToBackgroundColor();
         UpdateZoomScale(myZoomRange, myZoomShift);
       }
     }
@@ -4162,7 +4150,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       mySubscriptionLeft.UpdateSubscription();
       
       _pane.usrScopeSonarLeft.OffsetZoom = myZoomShift;
-      ((BottomScope)_pane.usrScopeSonarLeft).SetSurfacesToBackgroundColor();
+      _pane.usrScopeSonarLeft.SetSurfacesToBackgroundColor();
       UpdateZoomScale(myZoomRange, myZoomShift);
     }
 
@@ -4194,10 +4182,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
       maxScale = CentimetersToCurrentUnits(maxScale);
       centerScale = CentimetersToCurrentUnits(centerScale);
 
-      // BEGIN BOTTOMSCOPE
-      ((BottomScope)_pane.usrScopeSonarLeft).ScaleZoomMax = maxScale.ToString("F1");
-      ((BottomScope)_pane.usrScopeSonarLeft).ScaleZoomMin = minScale.ToString("F1");
-      ((BottomScope)_pane.usrScopeSonarLeft).ScaleZoomCenter = centerScale.ToString("F1"); // END BOTTOMSCOPE
+      _pane.usrScopeSonarLeft.ScaleZoomMax = maxScale.ToString("F1");
+      _pane.usrScopeSonarLeft.ScaleZoomMin = minScale.ToString("F1");
+      _pane.usrScopeSonarLeft.ScaleZoomCenter = centerScale.ToString("F1");
 
       UpdateZoomIndication(prRange, prOffset);
     }
@@ -4236,8 +4223,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
           _pane.splScopesLeft.Width = 0;
           
           _pane.IsAScopeOn = false;
-          ((System.Windows.Forms.Control)_pane.pnlScopeA).Width = 0;
-          ((System.Windows.Forms.Control)_pane.pnlScopeALeft).Width = 0;
+          _pane.pnlScopeA.Width = 0;
+          _pane.pnlScopeALeft.Width = 0;
 
           _pane.splScopesRight.Enabled = false;
           _pane.splScopesLeft.Enabled = false;
@@ -4275,18 +4262,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
       switch (myDepthDisplayMode)
       {
         case DepthDisplayOptions.Off:
-          ((BottomScope)_pane.usrScopeSonar).ShowDepthValue = false;
-          ((BottomScope)_pane.usrScopeSonarLeft).ShowDepthValue = false;
+          _pane.usrScopeSonar.ShowDepthValue = false;
+          _pane.usrScopeSonarLeft.ShowDepthValue = false;
           break;
 
         case DepthDisplayOptions.Small:
-          ((BottomScope)_pane.usrScopeSonar).DepthValueIsLarge = false;
-          ((BottomScope)_pane.usrScopeSonar).ShowDepthValue = true;
+          _pane.usrScopeSonar.DepthValueIsLarge = false;
+          _pane.usrScopeSonar.ShowDepthValue = true;
           break;
 
         case DepthDisplayOptions.Large:
-          ((BottomScope)_pane.usrScopeSonar).DepthValueIsLarge = true;
-          ((BottomScope)_pane.usrScopeSonar).ShowDepthValue = true;
+          _pane.usrScopeSonar.DepthValueIsLarge = true;
+          _pane.usrScopeSonar.ShowDepthValue = true;
           break;
       }
     }
@@ -4294,18 +4281,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
     private void UpdateDepthLineVisibilityView()
     {
       if (myDepthLineVisible)
-      {// BEGIN BOTTOMSCOPE
-        ((BottomScope)_pane.usrScopeA).ShowDepthLine = true;
-        ((BottomScope)_pane.usrScopeALeft).ShowDepthLine = true;
-        ((BottomScope)_pane.usrScopeSonar).ShowDepthLine = true;
-        ((BottomScope)_pane.usrScopeSonarLeft).ShowDepthLine = true;// END BOTTOMSCOPE
+      {
+        _pane.usrScopeA.ShowDepthLine = true;
+        _pane.usrScopeALeft.ShowDepthLine = true;
+        _pane.usrScopeSonar.ShowDepthLine = true;
+        _pane.usrScopeSonarLeft.ShowDepthLine = true;
       }
       else
-      {// BEGIN BOTTOMSCOPE
-        ((BottomScope)_pane.usrScopeA).ShowDepthLine = false;
-        ((BottomScope)_pane.usrScopeALeft).ShowDepthLine = false;
-        ((BottomScope)_pane.usrScopeSonar).ShowDepthLine = false;
-        ((BottomScope)_pane.usrScopeSonarLeft).ShowDepthLine = false;// END BOTTOMSCOPE
+      {
+        _pane.usrScopeA.ShowDepthLine = false;
+        _pane.usrScopeALeft.ShowDepthLine = false;
+        _pane.usrScopeSonar.ShowDepthLine = false;
+        _pane.usrScopeSonarLeft.ShowDepthLine = false;
       }
     }
 
@@ -4319,19 +4306,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void SetZoomState(bool zoomRangeOn, bool zoomOffsetOn)
     {
-      // BEGIN BOTTOMSCOPE
       if (zoomRangeOn)
       {
         _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnZoomRange").State = ButtonState.Enabled;
-        ((BottomScope)_pane.usrScopeSonarLeft).IsZoomView = true;
-        ((BottomScope)_pane.usrScopeALeft).IsZoomView = true;
+        _pane.usrScopeSonarLeft.IsZoomView = true;
+        _pane.usrScopeALeft.IsZoomView = true;
       }
       else
       {
         _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnZoomRange").State = ButtonState.Disabled;
-        ((BottomScope)_pane.usrScopeSonarLeft).IsZoomView = false;
-        ((BottomScope)_pane.usrScopeALeft).IsZoomView = false;
-      }// END BOTTOMSCOPE
+        _pane.usrScopeSonarLeft.IsZoomView = false;
+        _pane.usrScopeALeft.IsZoomView = false;
+      }
 
       if (zoomOffsetOn)
       {
@@ -4527,13 +4513,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
           myDepth = valrange - 3;
         }
         // set depth line
-        ((BottomScope)_pane.usrScopeA).DepthLineY = liDepthLineY;
-        ((BottomScope)_pane.usrScopeSonar).DepthLineY = liDepthLineY;
+        _pane.usrScopeA.DepthLineY = liDepthLineY;
+        _pane.usrScopeSonar.DepthLineY = liDepthLineY;
 
         if (myDisplayMode == DisplayModeOptions.SplitScreen)
         {
-          ((BottomScope)_pane.usrScopeALeft).DepthLineY = liDepthLineY;
-          ((BottomScope)_pane.usrScopeSonarLeft).DepthLineY = liDepthLineY;
+          _pane.usrScopeALeft.DepthLineY = liDepthLineY;
+          _pane.usrScopeSonarLeft.DepthLineY = liDepthLineY;
         }
 
         BagIt("DepthLineY", liDepthLineY.ToString());
