@@ -376,8 +376,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       // color palette
       string lrColorPalette = _app.GetStringProperty("ColorPalette");
-      int myColorPalette = lrColorPalette == "" ? 7 : Convert.ToInt32(lrColorPalette);
-        _pane.ApplyColorPalette(_app.FetchColorPalette(myColorPalette));
+      int liColorPalette = lrColorPalette == "" ? 7 : Convert.ToInt32(lrColorPalette);
+      _pane.ApplyColorPalette(_app.FetchColorPalette(liColorPalette));
 
       // Gain200
       string lrBAGGain200 = _app.GetStringProperty("sldGain200");
@@ -651,21 +651,21 @@ namespace Torrimex.Navsuite.Applications.Sounder
     private void SyncZoomRangeWithMainRange()
     {
       // the sync zoom function
-      int liOverscanOffset = 0;
+      int liZoomShift = 0;
       int liNewRange = 0;
       if ((myZoomShift + myZoomRange) > myRange)
       {
         if ((myRange - myZoomRange) > 0)
         {
-          liOverscanOffset = myRange - myZoomRange;
+          liZoomShift = myRange - myZoomRange;
         }
         else
         {
-          liOverscanOffset = 0;
+          liZoomShift = 0;
           liNewRange = myRange;
           myZoomRange = liNewRange;
         }
-        SetZoomShift(liOverscanOffset);
+        SetZoomShift(liZoomShift);
         
         UpdateZoomShiftView();
         UpdateZoomRangeview(false);        
@@ -691,7 +691,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
     /// </summary>
     private void OnDepthNew(Object Sender, BottomScope.DepthLineMovedEventArgs e)
     {
-      int liOverscanOffset = 0;
+      int liZoomShift = 0;
 
       // save e.locationY in bag
       string keyDepthLineY = "DepthLineY";
@@ -712,24 +712,24 @@ namespace Torrimex.Navsuite.Applications.Sounder
       // through CalculateZoomOffset.
       if (myDisplayMode == DisplayModeOptions.SonarZoom)
       {
-        liOverscanOffset = CalculateZoomOffset(e.locationY);
+        liZoomShift = CalculateZoomOffset(e.locationY);
 
         if (mySubscriptionLeft != null)
         {
-            if (mySubscriptionLeft.Offset != liOverscanOffset)
+            if (mySubscriptionLeft.Offset != liZoomShift)
             {
-                mySubscriptionLeft.Offset = liOverscanOffset;
+                mySubscriptionLeft.Offset = liZoomShift;
                 mySubscriptionLeft.UpdateSubscription();
             }
         }
 
-        SetZoomShift(liOverscanOffset);
+        SetZoomShift(liZoomShift);
 
         SyncZoomRangeWithMainRange();
 
         UpdateZoomScale(myZoomRange, myZoomShift);
 
-        _pane.usrScopeSonarLeft.OffsetZoom = liOverscanOffset;
+        _pane.usrScopeSonarLeft.OffsetZoom = liZoomShift;
         _pane.usrScopeSonarLeft.SetSurfacesToBackgroundColor();        
       }
     }
@@ -752,7 +752,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       _pane.usrScopeA.DrawDepthLineMouse(liLocationY);
       _pane.usrScopeSonar.DrawDepthLineMouse(liLocationY);
      
-      int splitscreenofset;
+      int liLeftDepthLineY;
       // for split screen, the right hand scopes get the Y offsets as normal, the left hand scopes get the Y offset for the bottom depth.
       if (myDisplayMode == DisplayModeOptions.SplitScreen)
       {
@@ -767,15 +767,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
         // fixed row: half height for zoom and three quarters for bottom lock.
         if (myDisplayMode == DisplayModeOptions.SonarZoom)
         {
-          splitscreenofset = (int)Math.Round(_pane.usrScopeA.Height / 2.0);
+          liLeftDepthLineY = (int)Math.Round(_pane.usrScopeA.Height / 2.0);
         }
         else
         {
-          splitscreenofset = (int)Math.Round(_pane.usrScopeA.Height * BOTTOM_LOCK_RENDER_OFFSET);
+          liLeftDepthLineY = (int)Math.Round(_pane.usrScopeA.Height * BOTTOM_LOCK_RENDER_OFFSET);
         }
 
-        _pane.usrScopeALeft.DepthLineY = splitscreenofset;
-        _pane.usrScopeSonarLeft.DepthLineY = splitscreenofset;
+        _pane.usrScopeALeft.DepthLineY = liLeftDepthLineY;
+        _pane.usrScopeSonarLeft.DepthLineY = liLeftDepthLineY;
       }
     }
 
@@ -1214,18 +1214,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         // update the DeptLineY
         int liLeftPosition = 0;
-        int liOverScanOffset = 0;
-        double itemp = 0.0;
+        int liSamples = 0;
+        double ldDepthLineYRatio = 0.0;
         string lrValue = string.Empty;
-        int liTouchState = 0;
+        int liDepthLineY = 0;
 
         lrValue = _app.GetStringProperty("DepthLineYRatio");
         // The saved percentage is used so the depth line keeps its relative position when the
         // panel height changes. e.g. 50% of 480 gives row 240.
-        itemp = lrValue == "" ? 50.0 : Convert.ToDouble(_app.GetStringProperty("DepthLineYRatio"));
-        liTouchState = (int)(itemp / 100.0 * control.Height);
-        _pane.usrScopeA.DepthLineY = liTouchState;
-        _pane.usrScopeSonar.DepthLineY = liTouchState;
+        ldDepthLineYRatio = lrValue == "" ? 50.0 : Convert.ToDouble(_app.GetStringProperty("DepthLineYRatio"));
+        liDepthLineY = (int)(ldDepthLineYRatio / 100.0 * control.Height);
+        _pane.usrScopeA.DepthLineY = liDepthLineY;
+        _pane.usrScopeSonar.DepthLineY = liDepthLineY;
 
         if (myDisplayMode == DisplayModeOptions.Standard)
         {
@@ -1245,28 +1245,28 @@ namespace Torrimex.Navsuite.Applications.Sounder
           SetSplitScreen(false);
           if (myDisplayMode == DisplayModeOptions.SplitScreen)
           {
-            _pane.usrScopeALeft.DepthLineY = liTouchState;
-            _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
+            _pane.usrScopeALeft.DepthLineY = liDepthLineY;
+            _pane.usrScopeSonarLeft.DepthLineY = liDepthLineY;
           }
           else if (myDisplayMode == DisplayModeOptions.SonarZoom)
           {
-            liTouchState = (int)(control.Height / 2.0);
-            _pane.usrScopeALeft.DepthLineY = liTouchState;
-            _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
+            liDepthLineY = (int)(control.Height / 2.0);
+            _pane.usrScopeALeft.DepthLineY = liDepthLineY;
+            _pane.usrScopeSonarLeft.DepthLineY = liDepthLineY;
           }
           else
           {
-            liTouchState = (int)(control.Height * BOTTOM_LOCK_RENDER_OFFSET);
-            _pane.usrScopeALeft.DepthLineY = liTouchState;
-            _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
+            liDepthLineY = (int)(control.Height * BOTTOM_LOCK_RENDER_OFFSET);
+            _pane.usrScopeALeft.DepthLineY = liDepthLineY;
+            _pane.usrScopeSonarLeft.DepthLineY = liDepthLineY;
           }
         }
 
         // The sample count comes from the pane's new size, and each subscription is told only when
         // it differs from what it already has.
-        liOverScanOffset = _pane.SamplesPerDevicePing;
+        liSamples = _pane.SamplesPerDevicePing;
 
-        _pane.InitPingData(_pane.ScrollSpeed, liOverScanOffset);
+        _pane.InitPingData(_pane.ScrollSpeed, liSamples);
 
         // if the subscription is active and the number of samples change, the sounder need
         // to be told.
@@ -1276,9 +1276,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
           return;
         }
 
-        if (mySubscription.Samples != liOverScanOffset)
+        if (mySubscription.Samples != liSamples)
         {
-          mySubscription.Samples = liOverScanOffset;
+          mySubscription.Samples = liSamples;
           mySubscription.UpdateSubscription();
         }
 
@@ -1286,9 +1286,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
           return;
         }
-        if (mySubscriptionLeft.Samples != liOverScanOffset)
+        if (mySubscriptionLeft.Samples != liSamples)
         {
-          mySubscriptionLeft.Samples = liOverScanOffset;
+          mySubscriptionLeft.Samples = liSamples;
           mySubscriptionLeft.UpdateSubscription();
         }
       }
@@ -1432,16 +1432,16 @@ namespace Torrimex.Navsuite.Applications.Sounder
       // calc the ratio
       double ratio = prDepthLineY/(double)_pane.usrScopeA.Height;
       int range = _pane.usrRange.Range;
-      int liOverscanOffset = (int) (ratio * range);
-      liOverscanOffset = liOverscanOffset - (int)(myZoomRange/2.0);
-      liOverscanOffset = liOverscanOffset < 0 ? 0 : liOverscanOffset;
+      int liZoomOffset = (int) (ratio * range);
+      liZoomOffset = liZoomOffset - (int)(myZoomRange/2.0);
+      liZoomOffset = liZoomOffset < 0 ? 0 : liZoomOffset;
 
       // store the offset in gui and backround
-      BagIt("offsetZoom", liOverscanOffset.ToString());
+      BagIt("offsetZoom", liZoomOffset.ToString());
 
       // The button shows myZoomShift as it was before the caller stores the new offset.
       _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnZoomRangeShift").AdditionalButtonText = CentimetersToCurrentUnitsString(myZoomShift);
-      return liOverscanOffset;
+      return liZoomOffset;
     }
 
     #endregion ( split handlers )
@@ -2562,10 +2562,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
     private void SetAutoRange(object sender, MultiChangedEventArgs e)
     {
       // chnage Range state
-      bool b = (e.EventTemplate.DomainData == "On");
+      bool isOn = (e.EventTemplate.DomainData == "On");
 
       // perform GUI related IsRangeAuto (usercontrols) and RangeAuto buttons. - set by AutoRangeXXX
-      if (b)
+      if (isOn)
       {
         AutoRangeEnable();
       }
@@ -3043,14 +3043,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void SetZoomRange(object sender, MultiChangedEventArgs e)
     {
-      bool liRange = e.EventTemplate.DomainData.StartsWith("DOWN");
+      bool isDown = e.EventTemplate.DomainData.StartsWith("DOWN");
       RangeSounder lrRangeSounder = new RangeSounder();
       // save to cancel option
       if (myZoomRangePreserve == GUI_CONTROL_NULL)
       {
         myZoomRangePreserve = myZoomRange;
       }
-      lrRangeSounder = myAutoRange.GetRangeSteppedZoom(myZoomRange, liRange);
+      lrRangeSounder = myAutoRange.GetRangeSteppedZoom(myZoomRange, isDown);
       // A zoom range step is accepted only if the window still fits inside the main range with the
       // current shift.
       if ((lrRangeSounder.Range + myZoomShift) <= myRange)
@@ -3096,7 +3096,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void SetZoomShift(object sender, MultiChangedEventArgs e)
     {
-      int overscanOffset = 0;
+      int newZoomShift = 0;
       bool isDown = e.EventTemplate.DomainData.StartsWith("DOWN");
 
       // save to cancel option
@@ -3109,18 +3109,18 @@ namespace Torrimex.Navsuite.Applications.Sounder
       // is accepted only while the window stays inside the range; up stops at 0.
       if (isDown)
       {
-        overscanOffset = myZoomShift + myRange / SPLIT_RATIO_LOWER_LIMIT;
-        if ((overscanOffset + myZoomRange) < myRange)
+        newZoomShift = myZoomShift + myRange / SPLIT_RATIO_LOWER_LIMIT;
+        if ((newZoomShift + myZoomRange) < myRange)
         {
-          myZoomShift = overscanOffset;
+          myZoomShift = newZoomShift;
         }
       }
       else
       {
-        overscanOffset = myZoomShift - myRange / SPLIT_RATIO_LOWER_LIMIT;
-        if (overscanOffset > 0)
+        newZoomShift = myZoomShift - myRange / SPLIT_RATIO_LOWER_LIMIT;
+        if (newZoomShift > 0)
         {
-          myZoomShift = overscanOffset;
+          myZoomShift = newZoomShift;
         }
         else
         {
@@ -3202,16 +3202,16 @@ namespace Torrimex.Navsuite.Applications.Sounder
       if (myDepthLineHasNeverBeenDisplayed)
       {
         myDepthLineHasNeverBeenDisplayed = false;
-        int liTouchState = (int)(_pane.usrScopeSonar.Height / 2.0);
-        _pane.usrScopeA.DepthLineY = liTouchState;
-        _pane.usrScopeSonar.DepthLineY = liTouchState;
+        int liDepthLineY = (int)(_pane.usrScopeSonar.Height / 2.0);
+        _pane.usrScopeA.DepthLineY = liDepthLineY;
+        _pane.usrScopeSonar.DepthLineY = liDepthLineY;
         if (myDisplayMode == DisplayModeOptions.SplitScreen)
         {
-          _pane.usrScopeALeft.DepthLineY = liTouchState;
-          _pane.usrScopeSonarLeft.DepthLineY = liTouchState;
+          _pane.usrScopeALeft.DepthLineY = liDepthLineY;
+          _pane.usrScopeSonarLeft.DepthLineY = liDepthLineY;
         }
 
-        BagIt("DepthLineY", liTouchState.ToString());
+        BagIt("DepthLineY", liDepthLineY.ToString());
         BagIt("DepthLineYRatio", (DEPTH_LINE_Y_INITIAL).ToString("F6"));
         myDepth = (int)(_pane.usrRange.Range / 2.0);
       }
@@ -3993,7 +3993,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void UpdateDisplayModeView()
     {
-      int tmpint = 0;
+      int liLeftDepthLineY = 0;
 
       switch (myDisplayMode)
       {
@@ -4038,15 +4038,15 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
           if (myDisplayMode == DisplayModeOptions.SonarZoom)
           {
-            tmpint = (int)(_pane.pnlScopes.Height / 2.0);
+            liLeftDepthLineY = (int)(_pane.pnlScopes.Height / 2.0);
           }
           else
           {
-            tmpint = (int)(_pane.pnlScopes.Height * BOTTOM_LOCK_RENDER_OFFSET);
+            liLeftDepthLineY = (int)(_pane.pnlScopes.Height * BOTTOM_LOCK_RENDER_OFFSET);
           }
 
-          _pane.usrScopeALeft.DepthLineY = tmpint;
-          _pane.usrScopeSonarLeft.DepthLineY = tmpint;
+          _pane.usrScopeALeft.DepthLineY = liLeftDepthLineY;
+          _pane.usrScopeSonarLeft.DepthLineY = liLeftDepthLineY;
           _pane.usrScopeSonarLeft.OffsetZoom = myZoomShift;
           _pane.usrScopeSonarLeft.RangeZoom = myZoomRange;
             if (mySubscriptionLeft != null)
@@ -4068,9 +4068,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
           SetZoomState(false, false);
           SetSplitScreen(true);
 
-          tmpint = _app.GetStringProperty("DepthLineY") == "" ? 0 : Convert.ToInt32(_app.GetStringProperty("DepthLineY"));
-          _pane.usrScopeALeft.DepthLineY = tmpint;
-          _pane.usrScopeSonarLeft.DepthLineY = tmpint;
+          liLeftDepthLineY = _app.GetStringProperty("DepthLineY") == "" ? 0 : Convert.ToInt32(_app.GetStringProperty("DepthLineY"));
+          _pane.usrScopeALeft.DepthLineY = liLeftDepthLineY;
+          _pane.usrScopeSonarLeft.DepthLineY = liLeftDepthLineY;
 
           // Split screen always runs 200 kHz on the right and 50 kHz on the left with no offset,
           // whatever frequency is selected.
@@ -4195,20 +4195,20 @@ namespace Torrimex.Navsuite.Applications.Sounder
     /// </summary>
     private void UpdateZoomIndication(double prZoomRange, double prZoomOffset)
     {
-      double liTop;
-      double liBottom; 
+      double ldTop;
+      double ldBottom; 
 
-      liTop = prZoomOffset - myRangeSounderShift.Range;
-      liTop /= myRange;
-      liTop *= _pane.pnlScopes.Height;
+      ldTop = prZoomOffset - myRangeSounderShift.Range;
+      ldTop /= myRange;
+      ldTop *= _pane.pnlScopes.Height;
 
-      liBottom = prZoomOffset + prZoomRange;
-      liBottom -= myRangeSounderShift.Range;
-      liBottom /= myRange;
-      liBottom *= _pane.pnlScopes.Height;
+      ldBottom = prZoomOffset + prZoomRange;
+      ldBottom -= myRangeSounderShift.Range;
+      ldBottom /= myRange;
+      ldBottom *= _pane.pnlScopes.Height;
 
-      _pane.usrScopeSonar.ZoomTopY = (int)liTop;
-      _pane.usrScopeSonar.ZoomBottomY = (int)liBottom;
+      _pane.usrScopeSonar.ZoomTopY = (int)ldTop;
+      _pane.usrScopeSonar.ZoomBottomY = (int)ldBottom;
     }
 
     private void UpdateAScopeModeView()
@@ -4338,10 +4338,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       // Values outside the slider's limits are ignored, but the view and button are still
       // refreshed with the stored value.
-      int glboardMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").SliderMaximum;
-      int glboardMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").SliderMinimum;
+      int liSliderMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").SliderMaximum;
+      int liSliderMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").SliderMinimum;
       
-      if (prGain <= glboardMax && prGain >= glboardMin)
+      if (prGain <= liSliderMax && prGain >= liSliderMin)
       {
         myGain200 = prGain;
       }
@@ -4358,10 +4358,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         return;
       }
-      int glboardMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").SliderMaximum;
-      int glboardMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").SliderMinimum;
+      int liSliderMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").SliderMaximum;
+      int liSliderMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").SliderMinimum;
       
-      if (prGain <= glboardMax && prGain >= glboardMin)
+      if (prGain <= liSliderMax && prGain >= liSliderMin)
       {
         myGain50 = prGain;
       }
@@ -4377,10 +4377,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         return;
       }
-      int glboardMax = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").SliderMaximum;
-      int glboardMin = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").SliderMinimum;
+      int liSliderMax = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").SliderMaximum;
+      int liSliderMin = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").SliderMinimum;
       
-      if (prGain <= glboardMax && prGain >= glboardMin)
+      if (prGain <= liSliderMax && prGain >= liSliderMin)
       {
         myGainMixed = prGain;
       }
@@ -4398,10 +4398,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
         return;
       }
 
-      int glboardMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").SliderMaximum;
-      int glboardMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").SliderMinimum;
+      int liSliderMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").SliderMaximum;
+      int liSliderMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").SliderMinimum;
       
-      if (prThreshold <= glboardMax && prThreshold >= glboardMin)
+      if (prThreshold <= liSliderMax && prThreshold >= liSliderMin)
       {
         myThreshold200 = prThreshold;
       }
@@ -4416,10 +4416,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         return;
       }
-      int glboardMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").SliderMaximum;
-      int glboardMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").SliderMinimum;
+      int liSliderMax = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").SliderMaximum;
+      int liSliderMin = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").SliderMinimum;
       
-      if (prThreshold <= glboardMax && prThreshold >= glboardMin)
+      if (prThreshold <= liSliderMax && prThreshold >= liSliderMin)
       {
         myThreshold50 = prThreshold;
       }
@@ -4434,10 +4434,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
       {
         return;
       }
-      int glboardMax = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").SliderMaximum;
-      int glboardMin = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").SliderMinimum;
+      int liSliderMax = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").SliderMaximum;
+      int liSliderMin = _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").SliderMinimum;
       
-      if (prThreshold <= glboardMax && prThreshold >= glboardMin)
+      if (prThreshold <= liSliderMax && prThreshold >= liSliderMin)
       {
         myThresholdMixed = prThreshold;
       }
