@@ -78,9 +78,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
     private int myZoomRange = 1000;
     private int myRange = 3200;
     private int myWidthAScopeSplitter = 4;
-    private int mySplitRatioZoom = 50;
-    private int mySplitRatioBottom = 50;
-    private int mySplitRatio50200 = 50;
+    private int mySplitRatioZoom = SPLIT_RATIO_DEFAULT;
+    private int mySplitRatioBottom = SPLIT_RATIO_DEFAULT;
+    private int mySplitRatio50200 = SPLIT_RATIO_DEFAULT;
     private RangeSounder myRangeSounder = new RangeSounder();
     private RangeSounder myRangeSounderShift = new RangeSounder();
     private string mySubscriptionStatus = "Initial";
@@ -336,7 +336,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
     {
       // depth line Y
       string lrDepthLineY = _app.GetStringProperty("DepthLineY");
-      int liDepthLineY = lrDepthLineY == "" ? (int)_pane.pnlScopes.Height/2 : Convert.ToInt32(lrDepthLineY);
+      int liDepthLineY = lrDepthLineY == "" ? _pane.pnlScopes.Height/2 : Convert.ToInt32(lrDepthLineY);
       myLocationY = liDepthLineY;
 
       // range
@@ -365,7 +365,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       _pane.usrScopeSonar.DepthUnits = myRangeSounder.RangeUnitsDisplay;
 
       // selRangeAuto
-      _pane.IsRangeAuto = (_app.GetStringProperty("selRangeAuto") == OnOffOptions.On.ToString()) ? true : false;
+      _pane.IsRangeAuto = _app.GetStringProperty("selRangeAuto") == OnOffOptions.On.ToString();
 
       myIsAutoRange = _pane.IsRangeAuto;
       
@@ -405,7 +405,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       // depth line visible
       string lrDepthLine = _app.GetStringProperty("selDepthLine") == "" ? "Off" : _app.GetStringProperty("selDepthLine");
-      bool depthLineVisible = (lrDepthLine == "On") ? true : false;
+      bool depthLineVisible = lrDepthLine == "On";
 
       _pane.usrScopeA.ShowDepthLine = depthLineVisible;
       _pane.usrScopeALeft.ShowDepthLine = depthLineVisible;
@@ -424,24 +424,24 @@ namespace Torrimex.Navsuite.Applications.Sounder
       double ldDepthLineYRatio;
 
       string lrDepthLineYRatio = _app.GetStringProperty("DepthLineYRatio");
-      ldDepthLineYRatio = lrDepthLineYRatio == "" ? 50.0 : Convert.ToDouble(lrDepthLineYRatio);
+      ldDepthLineYRatio = lrDepthLineYRatio == "" ? DEPTH_LINE_Y_INITIAL : Convert.ToDouble(lrDepthLineYRatio);
       if (ldDepthLineYRatio < 0)
       {
-        ldDepthLineYRatio = 50.0;
+        ldDepthLineYRatio = DEPTH_LINE_Y_INITIAL;
       }
       myDepth = (int)(_pane.usrRange.Range * (ldDepthLineYRatio / 100.0));
 
       // split Ratio Zoom
       string lrsplitRatioZoom = _app.GetStringProperty("splitRatioZoom");
-      mySplitRatioZoom = lrsplitRatioZoom == "" ? 50 : Convert.ToInt32(lrsplitRatioZoom);
+      mySplitRatioZoom = lrsplitRatioZoom == "" ? SPLIT_RATIO_DEFAULT : Convert.ToInt32(lrsplitRatioZoom);
 
       // split Ratio Bottom
       string lrsplitRatioBottom = _app.GetStringProperty("splitRatioBottom");
-      mySplitRatioBottom = lrsplitRatioBottom == "" ? 50 : Convert.ToInt32(lrsplitRatioBottom);
+      mySplitRatioBottom = lrsplitRatioBottom == "" ? SPLIT_RATIO_DEFAULT : Convert.ToInt32(lrsplitRatioBottom);
 
       // split Ratio 50/200
       string lrsplitRatio50200 = _app.GetStringProperty("splitRatio50200");
-      mySplitRatio50200 = lrsplitRatio50200 == "" ? 50 : Convert.ToInt32(lrsplitRatio50200);
+      mySplitRatio50200 = lrsplitRatio50200 == "" ? SPLIT_RATIO_DEFAULT : Convert.ToInt32(lrsplitRatio50200);
 
       // ascope Width
       string lrAScopeRatio = _app.GetStringProperty("AScopeWidth");
@@ -614,12 +614,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
     /// </summary>
     private void OnDeviceRangeChanged(object sender, SounderPingEventArgs args)
     {
-      int liOverscanOffset = CentimetersToCurrentUnitsInt(args.Offset);
-      string lrOverscanOffset = CentimetersToCurrentUnitsString(args.Offset);        
-
       _pane._PDARight.ResumeAccumulator();
 
-      int liCurrentRange = _pane.usrRange.Range;
       int liNewRange = GetUserRangeFromDeviceRange(args.Range);
       _pane.usrRange.Range = liNewRange;
       if(_pane.usrRange.RangeCurrentUnits != myRangeSounder.RangeCurrentUnits)
@@ -705,7 +701,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       myLocationY = e.locationY;
 
       // calculate the new depth and display it
-      double ldValue = (double)(myRangeSounder.Range) * (ratio / 100.0) + myRangeSounderShift.Range;
+      double ldValue = myRangeSounder.Range * (ratio / 100.0) + myRangeSounderShift.Range;
       myDepth = (int)Math.Round(ldValue, 0);
 
       // Only in SonarZoom does moving the line move the zoom window, which is centred on the line
@@ -800,7 +796,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         double cursorRatio = e.Y / (double)_pane.pnlScopes.Height;
         double depth = cursorRatio * myZoomRange;
         depth += myZoomShift;
-        depth /= 100.0;//ConvertCmToM
+        depth /= CENT_PER_METER;
         depth = myAutoRange.ConvertToCurrentUnits(depth);
         string retval = depth.ToString("F1");
         _pane.usrBarInfo.CursorDepth = retval;
@@ -820,7 +816,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       double cursorRatio = prY / (double)_pane.pnlScopes.Height;
       double depth = cursorRatio * myRange;
       depth += myRangeSounderShift.Range;
-      depth /= 100.0;//ConvertCmToM
+      depth /= CENT_PER_METER;
       depth = myAutoRange.ConvertToCurrentUnits(depth);
 
       string retval = depth.ToString("F1");
@@ -858,7 +854,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       int liPercent = 0;
       // The splitter position is saved as a whole percentage of the parent width. e.g. X=600 in
       // 800 gives 75.
-      liPercent = (int)(((double)e.X / (double)lcon.Parent.Width) * 100);
+      liPercent = (int)((e.X / (double)lcon.Parent.Width) * 100);
       BagIt(lcon.Name, liPercent.ToString());
       _pane.PaneHasResized();
 
@@ -1046,7 +1042,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
           else if (myDisplayMode == DisplayModeOptions.SonarBottom)
           {
               range = GetDeviceRangeFromUserRangeZoom(myZoomRange);
-              offset = -1;
+              offset = BOTTOM_LOCK_MODE;
           }
           else
           {
@@ -1115,7 +1111,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       myIsAutoRange = false;
       _pane.IsRangeAuto = myIsAutoRange;
       MultiButton mynbtnAutoRange = _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnAutoRange");
-      mynbtnAutoRange.CurrentSelectedChildIndex = 1;
+      mynbtnAutoRange.CurrentSelectedChildIndex = ON_OFF_BUTTON_OFF;
       mynbtnAutoRange.AdditionalButtonText = mynbtnAutoRange.GetChildAtIndex(mynbtnAutoRange.CurrentSelectedChildIndex).Text;
     }
 
@@ -1124,7 +1120,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       myIsAutoRange = true;
       _pane.IsRangeAuto = myIsAutoRange;
       MultiButton mynbtnAutoRange = _pane.ApplicationMenu.GetButton("RangeZoomSplitPanel", "btnAutoRange");
-      mynbtnAutoRange.CurrentSelectedChildIndex = 0;
+      mynbtnAutoRange.CurrentSelectedChildIndex = ON_OFF_BUTTON_ON;
       mynbtnAutoRange.AdditionalButtonText = mynbtnAutoRange.GetChildAtIndex(mynbtnAutoRange.CurrentSelectedChildIndex).Text;
     }
     #endregion ( range buttons )
@@ -1222,7 +1218,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         lrValue = _app.GetStringProperty("DepthLineYRatio");
         // The saved percentage is used so the depth line keeps its relative position when the
         // panel height changes. e.g. 50% of 480 gives row 240.
-        ldDepthLineYRatio = lrValue == "" ? 50.0 : Convert.ToDouble(_app.GetStringProperty("DepthLineYRatio"));
+        ldDepthLineYRatio = lrValue == "" ? DEPTH_LINE_Y_INITIAL : Convert.ToDouble(lrValue);
         liDepthLineY = (int)(ldDepthLineYRatio / 100.0 * control.Height);
         _pane.usrScopeA.DepthLineY = liDepthLineY;
         _pane.usrScopeSonar.DepthLineY = liDepthLineY;
@@ -1526,7 +1522,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       if (myModeOverscanOn == true)
       {     
-        retVal = (int)(prDeviceRange/2.0);        
+        retVal = prDeviceRange / DEVICE_RANGE_FACTOR;
       }
       else
       {
@@ -1565,9 +1561,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
       myAutoRange.InitializeNFP();
 
       // step the range.
-      RangeSounder lrRangeSounder = new RangeSounder();
       // always step up to garentee that when we step down we get a change.
-      lrRangeSounder = myAutoRange.GetRangeSteppedNormal(myRangeSounder.Range, true, true);
+      RangeSounder lrRangeSounder = myAutoRange.GetRangeSteppedNormal(myRangeSounder.Range, true, true);
 
       if (myRangeSounder.RangeUnitsDisplay != lrRangeSounder.RangeUnitsDisplay)
       {
@@ -1688,9 +1683,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
         // Is this a pause message ?
         MultiButton mybtnScrollSpeed = mysoftKeyMenu.GetButton("SettingsPanel", "btnScrollSpeed");
-        // Child index 5 of the scroll speed button is treated as paused, and only the sonar scope
-        // shows the paused state; other speeds draw the no-data message on all four scopes.
-        if (mybtnScrollSpeed.CurrentSelectedChildIndex != 5)
+        // The Pause child of the scroll speed button is treated as paused, and only the sonar
+        // scope shows the paused state; other speeds draw the no-data message on all four scopes.
+        if (mybtnScrollSpeed.CurrentSelectedChildIndex != (int)ScrollSpeedOptions.Pause)
         {
             // display continuous NoDataMessage
             _pane.usrScopeA.DrawNoDataIndication();
@@ -1709,8 +1704,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             int liCurrentRange = _pane.usrRange.Range;
 
-            RangeSounder lrRangeSounder = new RangeSounder();
-            lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRange, true, false);
+            RangeSounder lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRange, true, false);
 
             // set the value on the main range array
             myRangeSounder.RangeCurrentUnits = lrRangeSounder.RangeCurrentUnits;
@@ -1869,7 +1863,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       string lsScrollSpeed = _app.GetStringProperty("cmbScrollSpeed");
       if(lsScrollSpeed == "")
-        _pane.ScrollSpeed = 1;
+        _pane.ScrollSpeed = (int)ScrollSpeedOptions.Fast;
       else
       _pane.ScrollSpeed = (int)(ScrollSpeedOptions)Enum.Parse(typeof(ScrollSpeedOptions), lsScrollSpeed);
     }
@@ -2498,18 +2492,17 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
           if (Int32.TryParse(mybtnSender.AdditionalButtonText, out liValue))
           {
-              mybtnSender.SliderValue = (float)liValue;
+              mybtnSender.SliderValue = liValue;
 
               // save to class variable used for cancel operation.
               mySliderPreserve = liValue;
           }
       }
 
-      // Child index 0 of the Auto button is set as the display, while Manual is the state set just
-      // after.
+      // The Auto button is set to show Manual, and Manual is the state set just after.
       MultiButton mybtnAuto = _pane.ApplicationMenu.GetButton("MainPanel", "btnAuto");
       myModePreserve = (SounderCommon.ModeOptions)mybtnAuto.CurrentSelectedChildIndex;
-      mybtnAuto.CurrentSelectedChildIndex = 0;
+      mybtnAuto.CurrentSelectedChildIndex = (int)SounderCommon.ModeOptions.Manual;
       mybtnAuto.AdditionalButtonText = mybtnAuto.GetChildAtIndex(mybtnAuto.CurrentSelectedChildIndex).Text;
       SetModeState(SounderCommon.ModeOptions.Manual);
     }
@@ -2642,8 +2635,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
       // save this for the viewstate update.
       int liCurrentRangeShift = _pane.usrRange.RangeShift;
 
-      RangeSounder lrRangeSounder = new RangeSounder();
-
       // The first step of an edit keeps the starting value for cancel; later steps leave it in
       // place until OK or cancel resets it.
       if (myRangeShiftPreserve == GUI_CONTROL_NULL)
@@ -2652,7 +2643,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       }
 
       bool isDown = e.EventTemplate.DomainData.StartsWith("DOWN");
-      lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRangeShift, isDown, true);
+      RangeSounder lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRangeShift, isDown, true);
 
       MultiButton mybtnSender = (MultiButton)sender;
       // "ZERO" overrides the stepped value with a shift of 0.
@@ -2850,7 +2841,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
     private void UpdateSplitRatio(NavsuitePanel prParentControl, NavsuitePanel prDockedControl, int prRatio)
     {
       int liDockedWidth = prParentControl.Width - (int)(prParentControl.Width *
-                                ((float)prRatio/100.0d));
+                                (prRatio/100.0d));
       prDockedControl.Width = liDockedWidth;
 
       SetCurrentSplitRatio(prRatio);
@@ -2945,8 +2936,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
       // save this for the viewstate update.
       int liCurrentRange = _pane.usrRange.Range;
 
-      RangeSounder lrRangeSounder = new RangeSounder();
-
       // save to cancel option
       if (myRangePreserve == GUI_CONTROL_NULL)
       {
@@ -2955,7 +2944,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
       }
 
       bool isDown = e.EventTemplate.DomainData == "DOWN";
-      lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRange, isDown, false);
+      RangeSounder lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRange, isDown, false);
 
       MultiButton mybtnSender = (MultiButton)sender;
       mybtnSender.AdditionalButtonText = CentimetersToCurrentUnitsString(lrRangeSounder.Range);
@@ -2978,8 +2967,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
       int liCurrentRange = _pane.usrRange.Range;
       bool isDown = false;
 
-      RangeSounder lrRangeSounder = new RangeSounder();
-
       switch (prKey)
       {
         case Keys.Add:
@@ -3000,7 +2987,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
           isDown = !isDown;
       }
 
-      lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRange, isDown, false);
+      RangeSounder lrRangeSounder = myAutoRange.GetRangeSteppedNormal(liCurrentRange, isDown, false);
 
       myRangeSounder.RangeCurrentUnits = lrRangeSounder.RangeCurrentUnits;
       myRangeSounder.Range = lrRangeSounder.Range;
@@ -3044,13 +3031,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
     private void SetZoomRange(object sender, MultiChangedEventArgs e)
     {
       bool isDown = e.EventTemplate.DomainData.StartsWith("DOWN");
-      RangeSounder lrRangeSounder = new RangeSounder();
       // save to cancel option
       if (myZoomRangePreserve == GUI_CONTROL_NULL)
       {
         myZoomRangePreserve = myZoomRange;
       }
-      lrRangeSounder = myAutoRange.GetRangeSteppedZoom(myZoomRange, isDown);
+      RangeSounder lrRangeSounder = myAutoRange.GetRangeSteppedZoom(myZoomRange, isDown);
       // A zoom range step is accepted only if the window still fits inside the main range with the
       // current shift.
       if ((lrRangeSounder.Range + myZoomShift) <= myRange)
@@ -3462,8 +3448,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
       
         _pane.ApplicationMenu.GetButton("btnMixedGain").AdditionalButtonText = myGainMixed.ToString();
         _pane.ApplicationMenu.GetButton("btnMixedThreshold").AdditionalButtonText = myThresholdMixed.ToString();
-        _pane.ApplicationMenu.GetButton("btnMixedGain").SliderValue = (float)myGainMixed;
-        _pane.ApplicationMenu.GetButton("btnMixedThreshold").SliderValue = (float)myThresholdMixed;
+        _pane.ApplicationMenu.GetButton("btnMixedGain").SliderValue = myGainMixed;
+        _pane.ApplicationMenu.GetButton("btnMixedThreshold").SliderValue = myThresholdMixed;
       }
       else
       {
@@ -3473,10 +3459,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
         _pane.ApplicationMenu.GetButton("btn50KHzGain").AdditionalButtonText = myGain50.ToString();
         _pane.ApplicationMenu.GetButton("btn200KHzThreshold").AdditionalButtonText = myThreshold200.ToString();
         _pane.ApplicationMenu.GetButton("btn50KHzThreshold").AdditionalButtonText = myThreshold50.ToString();
-        _pane.ApplicationMenu.GetButton("btn200KHzGain").SliderValue = (float)myGain200;
-        _pane.ApplicationMenu.GetButton("btn50KHzGain").SliderValue = (float)myGain50;
-        _pane.ApplicationMenu.GetButton("btn200KHzThreshold").SliderValue = (float)myThreshold200;
-        _pane.ApplicationMenu.GetButton("btn50KHzThreshold").SliderValue = (float)myThreshold50;
+        _pane.ApplicationMenu.GetButton("btn200KHzGain").SliderValue = myGain200;
+        _pane.ApplicationMenu.GetButton("btn50KHzGain").SliderValue = myGain50;
+        _pane.ApplicationMenu.GetButton("btn200KHzThreshold").SliderValue = myThreshold200;
+        _pane.ApplicationMenu.GetButton("btn50KHzThreshold").SliderValue = myThreshold50;
       }
 
         MultiButton noiseFilterButton = _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btnNoiseFilter");
@@ -3530,12 +3516,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
       if (myDepthLineVisible)
       {
         mybtnDepthLine.AdditionalButtonText = LT.Get("On");
-        mybtnDepthLine.CurrentSelectedChildIndex = 0;
+        mybtnDepthLine.CurrentSelectedChildIndex = ON_OFF_BUTTON_ON;
       }
       else
       {
         mybtnDepthLine.AdditionalButtonText = LT.Get("Off");
-        mybtnDepthLine.CurrentSelectedChildIndex = 1;
+        mybtnDepthLine.CurrentSelectedChildIndex = ON_OFF_BUTTON_OFF;
       }
     }
 
@@ -4111,16 +4097,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
         if (myDisplayMode == DisplayModeOptions.SonarZoom)
         {
+          if (prDoCalculateZoomOffset)
           {
-            if (prDoCalculateZoomOffset)
-            {
-              tmpOffset = CalculateZoomOffset((int)myLocationY);
-              SetZoomShift(tmpOffset);
-            }
-            else
-            {
-              tmpOffset = myZoomShift;
-            }
+            tmpOffset = CalculateZoomOffset(myLocationY);
+            SetZoomShift(tmpOffset);
+          }
+          else
+          {
+            tmpOffset = myZoomShift;
           }
         }
         else
@@ -4348,7 +4332,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       UpdateGain200View();
 
-      _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").SliderValue = (float)myGain200;
+      _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").SliderValue = myGain200;
       _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzGain").AdditionalButtonText = myGain200.ToString();
     }
 
@@ -4368,7 +4352,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       UpdateGain50View();
 
-      _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").SliderValue = (float)myGain50;
+      _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").SliderValue = myGain50;
       _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzGain").AdditionalButtonText = myGain50.ToString();
     }
     private void AutoChangeGainMixed(int prGain)
@@ -4387,7 +4371,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
       UpdateGainMixedView();
 
-      _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").SliderValue = (float)myGainMixed;
+      _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").SliderValue = myGainMixed;
       _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedGain").AdditionalButtonText = myGainMixed.ToString();
     }
 
@@ -4406,7 +4390,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         myThreshold200 = prThreshold;
       }
 
-        _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").SliderValue = (float)myThreshold200;
+        _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").SliderValue = myThreshold200;
         _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn200KHzThreshold").AdditionalButtonText = myThreshold200.ToString();
     }
 
@@ -4424,7 +4408,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         myThreshold50 = prThreshold;
       }
 
-        _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").SliderValue = (float)myThreshold50;
+        _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").SliderValue = myThreshold50;
         _pane.ApplicationMenu.GetButton("GainAndFiltersPanel", "btn50KHzThreshold").AdditionalButtonText = myThreshold50.ToString();
     }
 
@@ -4442,7 +4426,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         myThresholdMixed = prThreshold;
       }
 
-        _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").SliderValue = (float)myThresholdMixed;
+        _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").SliderValue = myThresholdMixed;
         _pane.ApplicationMenu.GetButton("GainMixedPanel", "btnMixedThreshold").AdditionalButtonText = myThresholdMixed.ToString();
     }
     #endregion ( episodic methods to handle localized views. )
@@ -4502,14 +4486,14 @@ namespace Torrimex.Navsuite.Applications.Sounder
         // rows above the bottom and the depth set 3 below the span's end.
         if (myDepth < valrange && myDepth >= myRangeSounderShift.Range)
         {
-          ratio = (double)(myDepth - myRangeSounderShift.Range) / (double)(valrange - myRangeSounderShift.Range);
+          ratio = (double)(myDepth - myRangeSounderShift.Range) / (valrange - myRangeSounderShift.Range);
           liDepthLineY = (int)(ratio * _pane.pnlScopes.Height);
         }
         else
         {
           // bottom
           ratio = (_pane.pnlScopes.Height - 6) / (double)_pane.pnlScopes.Height;
-          liDepthLineY = (int)(_pane.pnlScopes.Height - 6);
+          liDepthLineY = _pane.pnlScopes.Height - 6;
           myDepth = valrange - 3;
         }
         // set depth line
@@ -4546,7 +4530,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
     public double CentimetersToCurrentUnits(double prValue)
     {
       // convert from centimters to meters
-      double retVal = prValue / 100.0;
+      double retVal = prValue / CENT_PER_METER;
 
       retVal = myAutoRange.ConvertToCurrentUnits(retVal);
 
