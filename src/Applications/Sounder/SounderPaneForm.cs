@@ -307,8 +307,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
         }
 
         private void OnOffsetChanged(OffsetChangedEventArgs e)
-        {if (OnOffsetChangedEventHandler != null)
         {
+            if (OnOffsetChangedEventHandler != null)
+            {
                 OnOffsetChangedEventHandler(this, e);
             }
         }
@@ -495,16 +496,16 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             set
             {
-                // Values outside 0 to 5, or equal to the current speed, are ignored.
+                // Values outside 0 to Pause, or equal to the current speed, are ignored.
                 if (value >= 0
-                    && value <= 5
+                    && value <= (int)SounderCommon.ScrollSpeedOptions.Pause
                     && _scrollSpeed != value )
                 {
                     _scrollSpeed = value;
 
                     // we should not try and initialise the ping data when we
                     // are paused.
-                    if (_scrollSpeed != 5)
+                    if (_scrollSpeed != (int)SounderCommon.ScrollSpeedOptions.Pause)
                     {
                         InitPingData(value, _samplesPerDevicePing);
                     }
@@ -929,9 +930,9 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
 				    SounderPingFrequencys frequency = args.Frequency;
 
-                    // Scroll speed 5 means paused, and a pane with zero height has nothing to draw
-                    // into, so both skip the whole update.
-                    if (_scrollSpeed != 5 && Height > 0)
+                    // At the Pause scroll speed, or in a pane with zero height that has nothing to
+                    // draw into, the whole update is skipped.
+                    if (_scrollSpeed != (int)SounderCommon.ScrollSpeedOptions.Pause && Height > 0)
                     {
 
                         // set display mode could be avoided by calling this once 
@@ -998,8 +999,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
                         catch ( Exception e )
                         {
-                            Exception pubEx = new Exception( "SounderPDH BarInfo update: " + e.Message );
-                            ExceptionManager.Publish( pubEx );
+                            PublishException(e, "SounderPDH BarInfo update: ");
                         }
 
                         // IsDepthReady clears the flag the timer sets, so the depth text is
@@ -1027,8 +1027,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             }
                             catch ( Exception e )
                             {
-                                Exception pubEx = new Exception( "SounderPDH Accumulate: " + e.Message );
-                                ExceptionManager.Publish( pubEx );
+                                PublishException(e, "SounderPDH Accumulate: ");
                             }
 
                             if (isDataReady)
@@ -1114,8 +1113,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         }
                         catch ( Exception e )
                         {
-                            Exception pubEx = new Exception( "SounderPDH Render: " + e.Message );
-                            ExceptionManager.Publish( pubEx );
+                            PublishException(e, "SounderPDH Render: ");
                         }
 
                         deviceRange = args.Range;
@@ -1126,7 +1124,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         {
                             // With overscan on, the device reports twice the displayed range, so
                             // the displayed range is doubled before the two are compared.
-                            rangeToCompare = usrRange.Range * 2;
+                            rangeToCompare = usrRange.Range * DEVICE_RANGE_FACTOR;
                         }
                         else
                         {
@@ -1164,8 +1162,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			}
             catch ( Exception e )
             {
-                Exception pubEx = new Exception( "SounderPDH CatchAll: " + e.Message );
-                ExceptionManager.Publish( pubEx );
+                PublishException(e, "SounderPDH CatchAll: ");
             }
 		}
 
@@ -1185,7 +1182,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             // this lock is to protect user interaction while about to accumulate
             lock(this)
             {
-                if (_scrollSpeed != 5 && Height > 0)
+                if (_scrollSpeed != (int)SounderCommon.ScrollSpeedOptions.Pause && Height > 0)
                 {
                     try
                     {
@@ -1200,8 +1197,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                     }
                     catch ( Exception e )
                     {
-                        Exception pubEx = new Exception( "SounderPDH Accumulate: " + e.Message );
-                        ExceptionManager.Publish( pubEx );
+                        PublishException(e, "SounderPDH Accumulate: ");
                     }
 
                     // display the data
@@ -1321,7 +1317,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             // The first two raw bytes are taken as the ping's position, so the raw data must have
             // at least two bytes.
-            Position myPosition = new Position((int)prRawData[0], (int)prRawData[1]);
+            Position myPosition = new Position(prRawData[0], prRawData[1]);
 
             SounderPing myAPing = new SounderPing(myPosition,
                 prDepth, prRange, prOffset, prIsOverscanOn, prRawData);
@@ -1373,7 +1369,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             int userRange;
             int userOffset;
 
-            Position myPosition = new Position((int) prRawData[0], (int) prRawData[1]);
+            Position myPosition = new Position(prRawData[0], prRawData[1]);
 
             SounderPing myAPing = new SounderPing(myPosition,
                 prDepth, prRange, prOffset, prIsOverscanOn, prRawData);
@@ -1428,7 +1424,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             int rRawDataHeight = myScreenHeight * DEVICE_RANGE_FACTOR;
             // By default the left side scales half of the full raw height. For example, 1536 raw
             // samples gives 768.
-            rRawDataHeight = (int)(rRawDataHeight / 2);
+            rRawDataHeight = rRawDataHeight / 2;
 
             byte[] rScaledArray = new byte[this.usrScopeSonar.Height];
 
@@ -1499,7 +1495,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 double UserStart    = prUserOffset;
 
                 int rScaledWidth;
-                rScaledWidth = (int)((double)prUsrScope.Width);
+                rScaledWidth = prUsrScope.Width;
                 // Only as many columns as there are stored pings are redrawn. If the history is
                 // shorter than the scope width, the columns past the history count are left as
                 // they were.
