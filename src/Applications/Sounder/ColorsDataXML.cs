@@ -26,19 +26,19 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
             // The ID is quoted in the filter, so col_pal_ID is compared as a string, for example
             // col_pal_ID = '3'.
-            string PaletteID = string.Format("col_pal_ID = '{0}'", prPaletteID);
-            SounderColors _connect = DataCache.Instance.GetDataSet(typeof(Torrimex.Navsuite.Data.LocalData.SounderColors)) as SounderColors;
+            string paletteFilter = string.Format("col_pal_ID = '{0}'", prPaletteID);
+            SounderColors _sounderColors = DataCache.Instance.GetDataSet(typeof(Torrimex.Navsuite.Data.LocalData.SounderColors)) as SounderColors;
             string _rowUID = null;
 
             // The lookup runs under a lock on the shared data set, but the update below runs after
             // the lock is released.
-            lock (_connect)
+            lock (_sounderColors)
             {
-                DataRow[] _colorssRows = _connect.colors.Select(PaletteID);
+                DataRow[] _colorPaletteRows = _sounderColors.colors.Select(paletteFilter);
                 // When several rows share the palette ID, only the first one returned by Select is
                 // updated.
-                if (_colorssRows.Length > 0)
-                    _rowUID = (string)_colorssRows[0]["col_ID"];
+                if (_colorPaletteRows.Length > 0)
+                    _rowUID = (string)_colorPaletteRows[0]["col_ID"];
             }
 
             if (_rowUID != null)
@@ -96,12 +96,12 @@ namespace Torrimex.Navsuite.Applications.Sounder
         public SounderPalette FetchColors(int prPaletteID)
         {
             SounderPalette _SounderPalette = new SounderPalette();
-            SounderColors _connect = DataCache.Instance.GetDataSet(typeof(Torrimex.Navsuite.Data.LocalData.SounderColors)) as SounderColors;
-            string PaletteID = string.Format("col_pal_ID = '{0}'", prPaletteID);
+            SounderColors _sounderColors = DataCache.Instance.GetDataSet(typeof(Torrimex.Navsuite.Data.LocalData.SounderColors)) as SounderColors;
+            string paletteFilter = string.Format("col_pal_ID = '{0}'", prPaletteID);
 
-            lock (_connect)
+            lock (_sounderColors)
             {
-                DataRow[] _colorPaletteRows = _connect.colors.Select(PaletteID);
+                DataRow[] _colorPaletteRows = _sounderColors.colors.Select(paletteFilter);
                 if (_colorPaletteRows.Length > 0)
                 {
                     DataRow _colorPaletteRow = _colorPaletteRows[0];
