@@ -82,11 +82,11 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			}
 			set
 			{
-				// Only 0 to 5 is accepted; other values and repeats are ignored. A change marks
+				// Only 0 to Pause is accepted; other values and repeats are ignored. A change marks
 				// the arrays for rebuild on the next ping, and waits for a ping being averaged.
 				lock ( this )
 				{
-					if (value >=0 && value <= 5 && _scrollSpeed != value)
+					if (value >=0 && value <= (int)SounderCommon.ScrollSpeedOptions.Pause && _scrollSpeed != value)
 					{
 						_scrollSpeed = value;
 
@@ -179,7 +179,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
 						// Integer mean of the samples at this depth, e.g. 10, 20 and 31 give 61 /
 						// 3 = 20.
-						lPingSum = (int)(lPingSum / tempVal.Length);
+						lPingSum = lPingSum / tempVal.Length;
 
 						myRenderData[ii] = (byte)lPingSum;
 

@@ -336,7 +336,6 @@ namespace Torrimex.Navsuite.Applications.Sounder
         private void GetRangeAutoForUnknownDepth(RangeSounder prNewRange, int prRange)
         {
 			int aNewRange = 0;
-			int aRangeInt;
 			double aRangeDouble;
 			string aUnits = GetUnits();
 			RangeFinder aRangingWrapper;
@@ -435,8 +434,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			for (aArrayIndex = 1; aArrayIndex < aRangingWrapper.RangeValues.Length-1; aArrayIndex++)
 			{
                 aCheckDepth = aRangingWrapper.RangeValues[aArrayIndex];
-                if (aCheckDepth * AUTO_RANGE_MAX > aDepthInt 
-                    && aDepthInt < aCheckDepth * AUTO_RANGE_MAX)
+                if (aCheckDepth * AUTO_RANGE_MAX > aDepthInt)
                     break;
 			}
 			aNewRange = aRangingWrapper.RangeValues[aArrayIndex];
@@ -542,10 +540,10 @@ namespace Torrimex.Navsuite.Applications.Sounder
 				aReturnRangeCentimeters = (int)(aReturnRangeInReportingUnits * CENT_PER_METER);
 				break;
 			case "Feet":
-				aReturnRangeCentimeters = (int)(aReturnRangeInReportingUnits / ConvertConstants.Conversion.FeetPerMeter * 100);
+				aReturnRangeCentimeters = (int)(aReturnRangeInReportingUnits / ConvertConstants.Conversion.FeetPerMeter * CENT_PER_METER);
 				break;
 			case "Fathoms":
-				aReturnRangeCentimeters = (int)(aReturnRangeInReportingUnits / ConvertConstants.Conversion.FathomsPerMeter * 100);
+				aReturnRangeCentimeters = (int)(aReturnRangeInReportingUnits / ConvertConstants.Conversion.FathomsPerMeter * CENT_PER_METER);
 				break;
 			default:
 				aReturnRangeCentimeters = (int)(aReturnRangeInReportingUnits * CENT_PER_METER);
@@ -622,16 +620,16 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			switch (aUnits)
 			{
 			case "Meters":
-				aResult = prValue * 100;
+				aResult = prValue * CENT_PER_METER;
 				break;
 			case "Feet":
-				aResult = prValue / ConvertConstants.Conversion.FeetPerMeter * 100;
+				aResult = prValue / ConvertConstants.Conversion.FeetPerMeter * CENT_PER_METER;
 				break;
 			case "Fathoms":
-				aResult = prValue / ConvertConstants.Conversion.FathomsPerMeter * 100;
+				aResult = prValue / ConvertConstants.Conversion.FathomsPerMeter * CENT_PER_METER;
 				break;
 			default:
-				aResult = prValue * 100;
+				aResult = prValue * CENT_PER_METER;
 				break;
 			}
 			aResult = Math.Round(aResult);

@@ -93,7 +93,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
             lock (_lockSettings)
             {
                 SettingsSounder _settings = DataCache.Instance.GetDataSet(typeof(SettingsSounder)) as SettingsSounder;
-                bool _exists = (_settings.settings.FindBysetName(prPropertyName) == null) ? false : true;
+                bool _exists = _settings.settings.FindBysetName(prPropertyName) != null;
 
                 IDictionary _settingsProperty = new ListDictionary();
                 if (!_exists)

@@ -50,7 +50,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
 			{
 				// Origin is half the source size, so the window starts at the middle of the ping
 				// data.
-				int lOrigin = (int)(prSourceSize / 2);
+				int lOrigin = prSourceSize / 2;
 				GetRenderData(prPingData, prRenderData, lOrigin, prSourceSize);
 			}
 			catch (Exception eX)
