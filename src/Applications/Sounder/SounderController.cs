@@ -4084,8 +4084,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
 
     private void UpdateZoomRangeview(bool prDoCalculateZoomOffset)
     {
-      int tmpRange = 0;
-      int tmpOffset = 0;
+      int liDeviceRange = 0;
+      int liOffset = 0;
 
       if (myDisplayMode == DisplayModeOptions.SonarBottom ||
         myDisplayMode == DisplayModeOptions.SonarZoom)
@@ -4099,22 +4099,22 @@ namespace Torrimex.Navsuite.Applications.Sounder
         {
           if (prDoCalculateZoomOffset)
           {
-            tmpOffset = CalculateZoomOffset(myLocationY);
-            SetZoomShift(tmpOffset);
+            liOffset = CalculateZoomOffset(myLocationY);
+            SetZoomShift(liOffset);
           }
           else
           {
-            tmpOffset = myZoomShift;
+            liOffset = myZoomShift;
           }
         }
         else
         {
-          tmpOffset = BOTTOM_LOCK_MODE;
+          liOffset = BOTTOM_LOCK_MODE;
         }
 
-        tmpRange = GetDeviceRangeFromUserRangeZoom(myZoomRange);
-        mySubscriptionLeft.Range = tmpRange;
-        mySubscriptionLeft.Offset = tmpOffset;
+        liDeviceRange = GetDeviceRangeFromUserRangeZoom(myZoomRange);
+        mySubscriptionLeft.Range = liDeviceRange;
+        mySubscriptionLeft.Offset = liOffset;
         mySubscriptionLeft.UpdateSubscription();
 
         _pane.usrScopeSonarLeft.RangeZoom = myZoomRange;

@@ -1483,8 +1483,8 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 // height.
                 lRenderData = new byte[(int) rDisplayLength];
 
-                double tmpHistory = prHistoryVisible.GetHistoryCount();
-                double tmpRawData = this._samplesPerDevicePing;
+                double historyCount = prHistoryVisible.GetHistoryCount();
+                double samplesPerPing = this._samplesPerDevicePing;
 
 
 
@@ -1499,7 +1499,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                 // Only as many columns as there are stored pings are redrawn. If the history is
                 // shorter than the scope width, the columns past the history count are left as
                 // they were.
-                rScaledWidth = (rScaledWidth > tmpHistory) ? (int)(tmpHistory) : rScaledWidth;    
+                rScaledWidth = (rScaledWidth > historyCount) ? (int)(historyCount) : rScaledWidth;    
 				
                 // The raw sample count per ping is halved when overscan is on, matching the height
                 // used by the live scaling path so redrawn columns line up with new ones.
@@ -1537,7 +1537,7 @@ namespace Torrimex.Navsuite.Applications.Sounder
                             // and 4000 raw samples give userDelta = 500/2000*4000 = 1000 samples
                             // skipped.
                             rScaledStart = 0;
-                            userDelta = (UserStart - pingStart) / (pingEnd - pingStart) * tmpRawData;
+                            userDelta = (UserStart - pingStart) / (pingEnd - pingStart) * samplesPerPing;
                         }
                         else
                         {
@@ -1560,13 +1560,13 @@ namespace Torrimex.Navsuite.Applications.Sounder
                         {
                             // The window extends past the ping's end, so every raw sample after
                             // the skipped ones is used.
-                            rScaledEnd = tmpRawData - (int) userDelta;
+                            rScaledEnd = samplesPerPing - (int) userDelta;
                         }
                         else
                         {
                             // The window ends inside the ping, so raw samples are cut at the
                             // proportional end point, less the ones already skipped at the top.
-                            rScaledEnd = ((UserEnd - pingStart) / (pingEnd - pingStart)) * tmpRawData - userDelta;
+                            rScaledEnd = ((UserEnd - pingStart) / (pingEnd - pingStart)) * samplesPerPing - userDelta;
                         }
 
                         if (pingEnd < UserStart)
